@@ -1,19 +1,15 @@
-using AgeCalculatorPro.CalculatorViews;
 using AgeCalculatorPro.CustomRenders;
 using AgeCalculatorPro.Services;
 using System;
 using System.Globalization;
 using System.Linq;
 using Xamarin.Forms;
-using static AgeCalculatorPro.Services.AppSettings;
 
 namespace AgeCalculatorPro.Views
 {
     public partial class AddSubtractDateCalculatorPage : ContentPage
     {
         #region  Private Member Variables
-        private AddSubtractDateService objAddSubtractDateCalculator;
-
         private Label LabelDate;
         private DatePickerCtrl DatePickerDate;
         private Frame FrameDate;
@@ -58,13 +54,6 @@ namespace AgeCalculatorPro.Views
         #endregion
 
         #region  Public Properties
-        #endregion
-
-        #region Constructor
-        public AddSubtractDateCalculatorPage()
-        {
-            InitializeComponent();
-        }
         #endregion
 
         #region Private Methods
@@ -356,40 +345,6 @@ namespace AgeCalculatorPro.Views
             // during construction. Callers cast the result, so each key must hold a value of the
             // expected type.
             return Application.Current.Resources[key];
-        }
-
-        private void DatePickerDate_DateSelected(object sender, DateChangedEventArgs e)
-        {
-            // Writes the entry in the format EntryDate_TextChanged parses, e.g. 5 March 2024
-            // becomes "05-03-2024".
-            EntryDate.Text = DatePickerDate.Date.ToString("dd-MM-yyyy");
-        }
-
-        private void DatePickerDate_Unfocused(object sender, FocusEventArgs e)
-        {
-            // Moves focus to the time picker when the date dialog closes, so choosing a date leads
-            // straight into choosing a time.
-            TimePickerDate.Focus();
-        }
-
-        private void ButtonDate_Clicked(object sender, EventArgs e)
-        {
-            // The date picker is never shown, so focusing it is the only way its dialog opens.
-            DatePickerDate.Focus();
-        }
-
-        private void EntryDate_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            DateTime OutputDate;
-
-            // Only a complete dd-MM-yyyy date updates the picker, so partial or invalid text
-            // leaves the previous picker date in place. The format must stay the same as the one
-            // in DatePickerDate_DateSelected, so that a date typed here comes back from the picker
-            // as the same text.
-            if (DateTime.TryParseExact(EntryDate.Text, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out OutputDate))
-            {
-                this.DatePickerDate.Date = OutputDate;
-            }
         }
         #endregion
 

@@ -6,6 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace AgeCalculatorPro.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AgeCalculatorPage : ContentPage
     {
         void DatePickerEndDate_Unfocused(object sender, FocusEventArgs e)

@@ -8,6 +8,8 @@ using Xamarin.Forms.Xaml;
 using Plugin.Share;
 using Plugin.Share.Abstractions;
 
+using AgeCalculatorPro.Models;
+
 namespace AgeCalculatorPro.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
@@ -62,7 +64,8 @@ namespace AgeCalculatorPro.Views
 
         public async Task NavigateFromMenu(int id)
         {
-            // Ids with no matching case add nothing and fall through to a null lookup.
+            // Each MenuItemType has a case; an id outside the enum adds nothing and falls through to
+            // a null lookup.
             if (!MenuPages.ContainsKey(id))
             {
                 switch ((MenuItemType)id)
@@ -73,16 +76,16 @@ namespace AgeCalculatorPro.Views
                     case MenuItemType.DateCalculator:
                         MenuPages.Add(id, new NavigationPage(new DateCalculatorPage()));
                         break;
-                    case MenuItemType.AddSubtractCalculator:
+                    case MenuItemType.AddSubtractDateCalculator:
                         MenuPages.Add(id, new NavigationPage(new AddSubtractDateCalculatorPage()));
                         break;
                     case MenuItemType.WorkingDaysCalculator:
                         MenuPages.Add(id, new NavigationPage(new WorkingDaysCalculatorPage()));
                         break;
-                    case MenuItemType.Weekday:
+                    case MenuItemType.WeekdayCalculator:
                         MenuPages.Add(id, new NavigationPage(new WeekdayCalculatorPage()));
                         break;
-                    case MenuItemType.DayOfWeekCalculator:
+                    case MenuItemType.WeekNumberCalculator:
                         MenuPages.Add(id, new NavigationPage(new WeekNumberCalculatorPage()));
                         break;
                     case MenuItemType.DatesByWeekNumber:
@@ -91,7 +94,7 @@ namespace AgeCalculatorPro.Views
                     case MenuItemType.LeapYearCalculator:
                         MenuPages.Add(id, new NavigationPage(new LeapYearCalculatorPage()));
                         break;
-                    case MenuItemType.DaysUntilCalculator:
+                    case MenuItemType.DaysCountdown:
                         MenuPages.Add(id, new NavigationPage(new DaysCountdownPage()));
                         break;
                     case MenuItemType.TimeCalculator:
@@ -100,10 +103,10 @@ namespace AgeCalculatorPro.Views
                     case MenuItemType.Settings:
                         MenuPages.Add(id, new NavigationPage(new SettingsPage()));
                         break;
-                    case MenuItemType.Rate:
+                    case MenuItemType.RateThis:
                         RateThis();
                         break;
-                    case MenuItemType.Share:
+                    case MenuItemType.ShareThis:
                         ShareThis();
                         break;
                     case MenuItemType.Feedback:
@@ -112,8 +115,8 @@ namespace AgeCalculatorPro.Views
                 }
             }
 
-            // Rate, Share and Feedback never add an entry, so newPage stays null for them and the
-            // detail page and menu are left unchanged.
+            // RateThis, ShareThis and Feedback never add an entry, so newPage stays null for them and
+            // the detail page and menu are left unchanged.
             MenuPages.TryGetValue(id, out NavigationPage newPage);
 
             // Reselecting the page already shown only leaves the menu open.
