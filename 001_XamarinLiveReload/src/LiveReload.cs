@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Live;
+using Xamarin.Live.Reload.Messages;
 
 public static class LiveReload
 {

@@ -1,9 +1,12 @@
+using Xamarin.Live.Telemetry;
+
 namespace Xamarin.Live.Reload.Messages
 {
 	/// <summary>
-	/// Sent when a device connects; also reported as telemetry under this name.
+	/// Sent, retained, on the status topic when a device connects; also reported as telemetry
+	/// under this name.
 	/// </summary>
-	[Message (MessageKind.Methods)]
+	[Message (MessageKind.DeviceConnected)]
 	[ProvideTelemetryAttribute ("vs/xamarin/live-reload/device/connected")]
 	public class DeviceConnected : DeviceMessage, ITelemetryEvent
 	{

@@ -1,11 +1,13 @@
 using System;
+using Xamarin.Live.Telemetry;
 
 namespace Xamarin.Live.Reload.Messages
 {
 	/// <summary>
-	/// Sent on disconnect for requests, responses and errors; also reported as telemetry.
+	/// The last will the broker sends, retained, on the status topic when a device drops without
+	/// disconnecting; also reported as telemetry.
 	/// </summary>
-	[Message (MessageKind.Request | MessageKind.Response | MessageKind.Error)]
+	[Message (MessageKind.DeviceDisconnected)]
 	[ProvideTelemetryAttribute ("vs/xamarin/live-reload/device/disconnected")]
 	public class DeviceDisconnected : DeviceMessage, ITelemetryEvent
 	{

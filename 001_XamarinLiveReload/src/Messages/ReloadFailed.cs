@@ -1,3 +1,5 @@
+using Xamarin.Live.Telemetry;
+
 namespace Xamarin.Live.Reload.Messages
 {
 	/// <summary>

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using Xamarin.Forms;
+using Xamarin.Forms.StyleSheets;
+
+namespace Xamarin.Live.Reload
+{
+	/// <summary>
+	/// Reaches Xamarin.Forms internals by reflection.
+	/// </summary>
+	static class Accessor
+	{
+		const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+		static readonly Assembly core = typeof(ResourceDictionary).Assembly;
+		static readonly Assembly xaml = typeof(Xamarin.Forms.Xaml.XamlParseException).Assembly;
+
+		/// <summary>
+		/// Xamarin.Forms.Internals.ResourceLoader.ResourceProvider: compiled pages load their
+		/// markup from it when it returns text for their path.
+		/// </summary>
+		public static Func<AssemblyName, string, string> ResourceProvider
+		{
+			set => core.GetType("Xamarin.Forms.Internals.ResourceLoader", true)
+				.GetProperty("ResourceProvider", AnyStatic)
+				.SetValue(null, value);
+		}
+
+		/// <summary>
+		/// Builds the object the markup describes with the internal Xamarin.Forms.Xaml.XamlLoader;
+		/// parse errors are thrown as they are.
+		/// </summary>
+		public static object CreateFromXaml(string xaml)
+		{
+			var create = Accessor.xaml.GetType("Xamarin.Forms.Xaml.XamlLoader", true)
+				.GetMethod("Create", AnyStatic, null, new[] { typeof(string), typeof(bool) }, null);
+			try
+			{
+				return create.Invoke(null, new object[] { xaml, false });
+			}
+			catch (TargetInvocationException ex)
+			{
+				ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// Drops the cached instance of a compiled dictionary type, so the next use builds it anew.
+		/// </summary>
+		public static void ResetResourceDictionary(Type dictionaryType, bool throwIfMissing)
+			=> Instances(throwIfMissing)?.Remove(dictionaryType);
+
+		/// <summary>
+		/// Makes the dictionary the cached instance of its compiled type.
+		/// </summary>
+		public static void SetResourceDictionary(ResourceDictionary dictionary, bool throwIfMissing)
+			=> Instances(throwIfMissing)?.AddOrUpdate(dictionary.GetType(), dictionary);
+
+		/// <summary>
+		/// The internal ResourceDictionary.StyleSheets; empty when the dictionary has none.
+		/// </summary>
+		public static IList<StyleSheet> GetStyleSheets(this ResourceDictionary dictionary)
+			=> (IList<StyleSheet>)typeof(ResourceDictionary)
+				.GetProperty("StyleSheets", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+				?.GetValue(dictionary) ?? new List<StyleSheet>();
+
+		/// <summary>
+		/// ResourceDictionary's private s_instances cache of compiled dictionaries by type.
+		/// </summary>
+		static ConditionalWeakTable<Type, ResourceDictionary> Instances(bool throwIfMissing)
+		{
+			var instances = typeof(ResourceDictionary).GetField("s_instances", AnyStatic)?.GetValue(null) as ConditionalWeakTable<Type, ResourceDictionary>;
+			if (instances == null && throwIfMissing)
+				throw new MissingFieldException(typeof(ResourceDictionary).FullName, "s_instances");
+
+			return instances;
+		}
+	}
+}
