@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
+using System.Xml;
 using Xamarin.Forms;
 using Xamarin.Forms.StyleSheets;
+using Xamarin.Forms.Xaml;
 
 namespace Xamarin.Live.Reload
 {
@@ -16,7 +19,7 @@ namespace Xamarin.Live.Reload
 		const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
 		static readonly Assembly core = typeof(ResourceDictionary).Assembly;
-		static readonly Assembly xaml = typeof(Xamarin.Forms.Xaml.XamlParseException).Assembly;
+		static readonly Assembly xaml = typeof(Xamarin.Forms.Xaml.Extensions).Assembly;
 
 		/// <summary>
 		/// Xamarin.Forms.Internals.ResourceLoader.ResourceProvider: compiled pages load their
@@ -31,10 +34,18 @@ namespace Xamarin.Live.Reload
 
 		/// <summary>
 		/// Builds the object the markup describes with the internal Xamarin.Forms.Xaml.XamlLoader;
-		/// parse errors are thrown as they are.
+		/// parse errors are thrown as they are. XamlLoader.Create in Xamarin.Forms 5 needs a
+		/// BindableObject root (it throws a NullReferenceException otherwise), so a
+		/// ResourceDictionary root is loaded into a new dictionary instead.
 		/// </summary>
 		public static object CreateFromXaml(string xaml)
 		{
+			using (var reader = XmlReader.Create(new StringReader(xaml)))
+			{
+				if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == nameof(ResourceDictionary) && reader.NamespaceURI == "http://xamarin.com/schemas/2014/forms")
+					return new ResourceDictionary().LoadFromXaml(xaml);
+			}
+
 			var create = Accessor.xaml.GetType("Xamarin.Forms.Xaml.XamlLoader", true)
 				.GetMethod("Create", AnyStatic, null, new[] { typeof(string), typeof(bool) }, null);
 			try

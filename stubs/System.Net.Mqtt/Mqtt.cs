@@ -156,7 +156,7 @@ namespace System.Net.Mqtt
 					.WithClientId(credentials.ClientId)
 					.WithCleanSession(cleanSession)
 					.WithKeepAlivePeriod(TimeSpan.FromSeconds(configuration.KeepAliveSecs))
-					.WithTimeout(TimeSpan.FromSeconds(configuration.ConnectionTimeoutSecs));
+					.WithTimeout(TimeSpan.FromSeconds(configuration.WaitTimeoutSecs));
 				if (credentials.UserName != null)
 					options.WithCredentials(credentials.UserName, credentials.Password);
 				if (will != null)
@@ -166,7 +166,8 @@ namespace System.Net.Mqtt
 						.WithWillRetain(will.Retain);
 
 				selfDisconnected = false;
-				await client.ConnectAsync(options.Build(), CancellationToken.None);
+				using (var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(configuration.ConnectionTimeoutSecs)))
+					await client.ConnectAsync(options.Build(), timeout.Token);
 			}
 
 			public Task SubscribeAsync(string topicFilter, MqttQualityOfService qos)

@@ -35,15 +35,12 @@ public class MqttLiveChannelTests
 	[Fact]
 	public async Task Connects_announces_itself_exchanges_messages_and_reconnects()
 	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-
+		var port = FreePort();
 		var server = await StartBrokerAsync(port);
 		var options = new MqttOptions("127.0.0.1") { Port = port };
 		var serializer = new MessageSerializer();
-		using (var channel = new MqttLiveChannel(options, new EventStream(), serializer))
+		var events = new EventStream();
+		using (var channel = new MqttLiveChannel(options, events, serializer))
 		{
 			var received = new ConcurrentQueue<byte[]>();
 			channel.Stream.Subscribe(received.Enqueue);
@@ -75,7 +72,24 @@ public class MqttLiveChannelTests
 
 			server = await StartBrokerAsync(port);
 			await Until(() => channel.IsConnected.Value && statusKind().Result == MessageKind.DeviceConnected);
+
+			// New options pushed on the event stream move it to another broker.
+			var first = server;
+			server = await StartBrokerAsync(port = FreePort());
+			events.Push(new MqttOptions("127.0.0.1") { Port = port });
+			await Until(() => channel.IsConnected.Value && statusKind().Result == MessageKind.DeviceConnected);
+			Assert.Empty(await first.GetClientsAsync());
+			first.Dispose();
 		}
 		server.Dispose();
+	}
+
+	static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
 	}
 }
