@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Gms.Ads;
-using Android.Util;
 using AgeCalculatorPro.Droid.CustomeRenders;
 using AgeCalculatorPro.Services;
 using Xamarin.Forms;
@@ -31,7 +30,7 @@ namespace AgeCalculatorPro.Droid.CustomeRenders
                 // always gets a size.
                 switch (((AdBanner)Element).Size)
                 {
-                    case AdBanner.Sizes.Banner:
+                    case AdBanner.Sizes.Standardbanner:
                         AdControl.AdSize = AdSize.Banner;
                         break;
                     case AdBanner.Sizes.LargeBanner:
@@ -46,7 +45,7 @@ namespace AgeCalculatorPro.Droid.CustomeRenders
                     case AdBanner.Sizes.Leaderboard:
                         AdControl.AdSize = AdSize.Leaderboard;
                         break;
-                    case AdBanner.Sizes.SmartBanner:
+                    case AdBanner.Sizes.SmartBannerPortrait:
                         AdControl.AdSize = AdSize.SmartBanner;
                         break;
                     default:
