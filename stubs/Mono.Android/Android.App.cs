@@ -79,9 +79,10 @@ namespace Android.App
 		// The windows shown over the activity, the last one on top.
 		static readonly List<Dialog> shown = new List<Dialog>();
 
-		public Dialog(Context context) => Context = context;
+		public Dialog(Context context)
+		{
+		}
 
-		public Context Context { get; }
 		public bool IsShowing => shown.Contains(this);
 		public event EventHandler CancelEvent;
 
@@ -187,15 +188,14 @@ namespace Android.App
 
 	public class TimePickerDialog : AlertDialog
 	{
+		/// <summary>is24HourView only changes how the clock face is drawn; the device reads the time as HH:MM.</summary>
 		public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : base(context)
 		{
-			Is24HourView = is24HourView;
 			UpdateTime(hourOfDay, minute);
 			SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack(this, new TimeSetEventArgs(HourOfDay, Minute)));
 			SetButton((int)DialogButtonType.Negative, "Cancel", (s, e) => Cancel());
 		}
 
-		internal bool Is24HourView { get; }
 		internal int HourOfDay { get; private set; }
 		internal int Minute { get; private set; }
 

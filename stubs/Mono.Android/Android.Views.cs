@@ -62,8 +62,8 @@ namespace Android.Views
 				Height = height;
 			}
 
-			public int Width { get; set; }
-			public int Height { get; set; }
+			public int Width { get; }
+			public int Height { get; }
 		}
 
 		public class MarginLayoutParams : LayoutParams
@@ -73,10 +73,10 @@ namespace Android.Views
 			{
 			}
 
-			public int LeftMargin { get; set; }
-			public int TopMargin { get; set; }
-			public int RightMargin { get; set; }
-			public int BottomMargin { get; set; }
+			public int LeftMargin { get; private set; }
+			public int TopMargin { get; private set; }
+			public int RightMargin { get; private set; }
+			public int BottomMargin { get; private set; }
 
 			public void SetMargins(int left, int top, int right, int bottom)
 			{

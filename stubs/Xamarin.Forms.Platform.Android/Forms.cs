@@ -24,8 +24,6 @@ namespace Xamarin.Forms
 		[Obsolete("Renderers get their context when they are created.")]
 		public static AContext Context { get; private set; }
 
-		public static bool IsInitialized { get; private set; }
-
 		/// <summary>Must run on the main thread, whose SynchronizationContext becomes the main-thread queue.</summary>
 		public static void Init(AContext activity, ABundle bundle)
 		{
@@ -38,7 +36,6 @@ namespace Xamarin.Forms
 			DependencyService.RegisterSingleton<ISystemResourcesProvider>(new ResourcesProvider());
 			DependencyService.RegisterSingleton<IDeserializer>(new Deserializer(Path.Combine(activity.FilesDir.AbsolutePath, "PropertyStore.forms")));
 			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-			IsInitialized = true;
 		}
 
 		sealed class AndroidPlatformServices : IPlatformServices

@@ -7,12 +7,9 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public class FormsAppCompatActivity : global::Android.App.Activity
 	{
-		public Application Application { get; private set; }
-
 		protected void LoadApplication(Application application)
 		{
-			Application = application ?? throw new System.ArgumentNullException(nameof(application));
-			Application.SetCurrentApplication(application);
+			Application.SetCurrentApplication(application ?? throw new System.ArgumentNullException(nameof(application)));
 			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlertRequested);
 		}
 

@@ -23,7 +23,6 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public interface IVisualElementRenderer : IRegisterable
 	{
-		VisualElement Element { get; }
 		AView View { get; }
 		void SetElement(VisualElement element);
 	}
@@ -54,7 +53,6 @@ namespace Xamarin.Forms.Platform.Android
 		public TView Element { get; private set; }
 		public TNativeView Control { get; private set; }
 
-		VisualElement IVisualElementRenderer.Element => Element;
 		AView IVisualElementRenderer.View => this;
 
 		public void SetElement(VisualElement element)
@@ -86,7 +84,7 @@ namespace Xamarin.Forms.Platform.Android
 		}
 
 		/// <summary>Tells the element that the native control got or lost the focus (IsFocused, Focused/Unfocused).</summary>
-		protected void SetFocused(bool focused) => ((IElementController)Element).SetValueFromRenderer(VisualElement.IsFocusedProperty, focused);
+		protected void SetFocused(bool focused) => ((IElementController)Element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 	}
 
 	public abstract class ViewRenderer : ViewRenderer<View, AView>
