@@ -251,7 +251,8 @@ namespace Launcher
 			return $"[{touchables.Count}] {shown}";
 		}
 
-		// row: the name of the tappable row being described, whose labels are already printed.
+		// row: the name of the tappable row being described, whose labels are already printed; a
+		// switch in it goes by that name.
 		void Describe(Element element, StringBuilder text, string row)
 		{
 			if (element is VisualElement visual && !visual.IsVisible)
@@ -264,22 +265,24 @@ namespace Launcher
 				break;
 			case Entry entry:
 				line = Touchable(entry, string.IsNullOrEmpty(entry.Text) ? $"entry: ({entry.Placeholder?.Trim()})" : $"entry: {entry.Text}",
-					string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text, LastLabel(text));
+					string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text);
 				break;
 			case Button button:
 				line = Touchable(button, $"button: {button.Text}", button.Text);
 				break;
 			case Switch toggle:
-				line = Touchable(toggle, $"switch: {(toggle.IsToggled ? "on" : "off")}", LastLabel(text) ?? row);
+				line = Touchable(toggle, $"switch: {(toggle.IsToggled ? "on" : "off")}", row);
 				break;
 			case DatePicker date:
-				line = Touchable(date, $"date: {date.Date.ToString(date.Format)}", LastLabel(text));
+				var day = date.Date.ToString(date.Format);
+				line = Touchable(date, $"date: {day}", day);
 				break;
 			case TimePicker time:
-				line = Touchable(time, $"time: {DateTime.Today.Add(time.Time).ToString(time.Format)}", LastLabel(text));
+				var clock = DateTime.Today.Add(time.Time).ToString(time.Format);
+				line = Touchable(time, $"time: {clock}", clock);
 				break;
 			case Picker picker:
-				line = Touchable(picker, $"picker: {picker.SelectedItem}", LastLabel(text));
+				line = Touchable(picker, $"picker: {picker.SelectedItem}", picker.SelectedItem?.ToString());
 				break;
 			}
 			if (element is View view && row == null && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) {
@@ -298,14 +301,6 @@ namespace Launcher
 		}
 
 		static string OneLine(string s) => string.IsNullOrWhiteSpace(s) ? null : string.Join(" ", s.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Trim()));
-
-		// An entry, switch or picker is also named by the label printed just before it.
-		static string LastLabel(StringBuilder text)
-		{
-			var lines = text.ToString().TrimEnd('\n').Split('\n');
-			var last = lines[lines.Length - 1];
-			return last.StartsWith("[") || last.StartsWith("#") || last.StartsWith("toolbar:") ? null : last;
-		}
 
 		static string DescribeDialog(AlertDialog dialog)
 		{
