@@ -59,7 +59,7 @@ namespace Launcher
 			Trace.Listeners.Add(device.log);
 			Android.App.Application.Start(dataDir);
 			var assemblies = AppAssemblies();
-			foreach (var assembly in assemblies)
+			foreach (var assembly in assemblies.Union(AppDomain.CurrentDomain.GetAssemblies()))
 				assembly.GetType("Java.Interop.__TypeRegistrations")?.GetMethod("RegisterPackages", BindingFlags.Public | BindingFlags.Static)?.Invoke(null, null);
 			var main = assemblies.SelectMany(a => a.GetTypes()).Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 			device.Execute(() => {
