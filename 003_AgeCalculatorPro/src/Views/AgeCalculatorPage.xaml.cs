@@ -208,35 +208,35 @@ namespace AgeCalculatorPro.Views
             LabelTotalMinutes.Text = (difference.TotalMinutes).ToString("0");
             LabelTotalSeconds.Text = (difference.TotalSeconds).ToString("0");
 
-            // The upcoming dates step whole years from PastYearDate. AddYears moves 29 February to
-            // 28 February in non-leap years.
-            LabelUpcomingDate1.Text = (result.PastYearDate.AddYears(1)).ToString("dd MMM yyyy");
-            LabelUpcomingDate2.Text = (result.PastYearDate.AddYears(2)).ToString("dd MMM yyyy");
-            LabelUpcomingDate3.Text = (result.PastYearDate.AddYears(3)).ToString("dd MMM yyyy");
-            LabelUpcomingDate4.Text = (result.PastYearDate.AddYears(4)).ToString("dd MMM yyyy");
-            LabelUpcomingDate5.Text = (result.PastYearDate.AddYears(5)).ToString("dd MMM yyyy");
-            LabelUpcomingDate6.Text = (result.PastYearDate.AddYears(6)).ToString("dd MMM yyyy");
-            LabelUpcomingDate7.Text = (result.PastYearDate.AddYears(7)).ToString("dd MMM yyyy");
-            LabelUpcomingDate8.Text = (result.PastYearDate.AddYears(8)).ToString("dd MMM yyyy");
-            LabelUpcomingDate9.Text = (result.PastYearDate.AddYears(9)).ToString("dd MMM yyyy");
-            LabelUpcomingDate10.Text = (result.PastYearDate.AddYears(10)).ToString("dd MMM yyyy");
+            // The upcoming dates add whole years to the birth date itself, not to PastYearDate, so
+            // 29 February moves to 28 February only in non-leap years.
+            LabelUpcomingDate1.Text = (dateOfBirthEntered.AddYears(result.Years + 1)).ToString("dd MMM yyyy");
+            LabelUpcomingDate2.Text = (dateOfBirthEntered.AddYears(result.Years + 2)).ToString("dd MMM yyyy");
+            LabelUpcomingDate3.Text = (dateOfBirthEntered.AddYears(result.Years + 3)).ToString("dd MMM yyyy");
+            LabelUpcomingDate4.Text = (dateOfBirthEntered.AddYears(result.Years + 4)).ToString("dd MMM yyyy");
+            LabelUpcomingDate5.Text = (dateOfBirthEntered.AddYears(result.Years + 5)).ToString("dd MMM yyyy");
+            LabelUpcomingDate6.Text = (dateOfBirthEntered.AddYears(result.Years + 6)).ToString("dd MMM yyyy");
+            LabelUpcomingDate7.Text = (dateOfBirthEntered.AddYears(result.Years + 7)).ToString("dd MMM yyyy");
+            LabelUpcomingDate8.Text = (dateOfBirthEntered.AddYears(result.Years + 8)).ToString("dd MMM yyyy");
+            LabelUpcomingDate9.Text = (dateOfBirthEntered.AddYears(result.Years + 9)).ToString("dd MMM yyyy");
+            LabelUpcomingDate10.Text = (dateOfBirthEntered.AddYears(result.Years + 10)).ToString("dd MMM yyyy");
 
-            LabelUpcomingDay1.Text = (result.PastYearDate.AddYears(1)).ToString("dddd");
-            LabelUpcomingDay2.Text = (result.PastYearDate.AddYears(2)).ToString("dddd");
-            LabelUpcomingDay3.Text = (result.PastYearDate.AddYears(3)).ToString("dddd");
-            LabelUpcomingDay4.Text = (result.PastYearDate.AddYears(4)).ToString("dddd");
-            LabelUpcomingDay5.Text = (result.PastYearDate.AddYears(5)).ToString("dddd");
-            LabelUpcomingDay6.Text = (result.PastYearDate.AddYears(6)).ToString("dddd");
-            LabelUpcomingDay7.Text = (result.PastYearDate.AddYears(7)).ToString("dddd");
-            LabelUpcomingDay8.Text = (result.PastYearDate.AddYears(8)).ToString("dddd");
-            LabelUpcomingDay9.Text = (result.PastYearDate.AddYears(9)).ToString("dddd");
-            LabelUpcomingDay10.Text = (result.PastYearDate.AddYears(10)).ToString("dddd");
+            LabelUpcomingDay1.Text = (dateOfBirthEntered.AddYears(result.Years + 1)).ToString("dddd");
+            LabelUpcomingDay2.Text = (dateOfBirthEntered.AddYears(result.Years + 2)).ToString("dddd");
+            LabelUpcomingDay3.Text = (dateOfBirthEntered.AddYears(result.Years + 3)).ToString("dddd");
+            LabelUpcomingDay4.Text = (dateOfBirthEntered.AddYears(result.Years + 4)).ToString("dddd");
+            LabelUpcomingDay5.Text = (dateOfBirthEntered.AddYears(result.Years + 5)).ToString("dddd");
+            LabelUpcomingDay6.Text = (dateOfBirthEntered.AddYears(result.Years + 6)).ToString("dddd");
+            LabelUpcomingDay7.Text = (dateOfBirthEntered.AddYears(result.Years + 7)).ToString("dddd");
+            LabelUpcomingDay8.Text = (dateOfBirthEntered.AddYears(result.Years + 8)).ToString("dddd");
+            LabelUpcomingDay9.Text = (dateOfBirthEntered.AddYears(result.Years + 9)).ToString("dddd");
+            LabelUpcomingDay10.Text = (dateOfBirthEntered.AddYears(result.Years + 10)).ToString("dddd");
 
             AgeCalculator nextBirthdayCalculator = new AgeCalculator();
             Result nextBirthResult = new Result();
             // The countdown runs from the end date to the first upcoming date, so it always
             // matches LabelUpcomingDate1.
-            nextBirthResult = nextBirthdayCalculator.CalculateDifference(endDate, result.PastYearDate.AddYears(1), true);
+            nextBirthResult = nextBirthdayCalculator.CalculateDifference(endDate, dateOfBirthEntered.AddYears(result.Years + 1), true);
             LabelNextBirthdayMonths.Text = nextBirthResult.Months.ToString("00");
             LabelNextBirthdayDays.Text = nextBirthResult.Days.ToString("00");
             LabelNextBirthdayHours.Text = nextBirthResult.Hours.ToString("00") + ":" + nextBirthResult.Minutes.ToString("00");
