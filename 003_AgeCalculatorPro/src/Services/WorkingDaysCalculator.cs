@@ -12,11 +12,13 @@ namespace AgeCalculatorPro.Services
         public int SaturdaysCount { get; set; }
         public int SundaysCount { get; set; }
         /// <summary>
-        /// Counts each weekday from fromTime to toTime, both ends included. If toTime is earlier,
-        /// span.Days is negative, the loop never runs and every count is zero or below.
+        /// Counts each weekday from fromTime to toTime, both ends included. An earlier toTime
+        /// throws, which the page shows as its "Start Date should be earlier" alert.
         /// </summary>
         public  void GetWeekdaysCount(DateTime fromTime, DateTime toTime)
         {
+            if (toTime < fromTime)
+                throw new ArgumentException("The end is earlier than the start.", nameof(toTime));
             TimeSpan span = toTime - fromTime;
             // Each full week adds one to every weekday. For example, a span of 10 days gives 1
             // week, so each count starts at 1.
