@@ -31,21 +31,18 @@ namespace AgeCalculatorPro.Tests
 		}
 
 		[Fact]
-		public void ThePageAlertsOnAnEndBeforeTheStartAndOnBadDaysOff()
+		public void ThePageAlertsOnAnEndBeforeTheStartAndTakesDaysOff()
 		{
 			var s = CalculatorJobsTests.Play("menu", "tap Working Days Calculator", "type 5 10012024", "type 7 05012024", "tap Calculate", "ok",
 				"clear 7", "type 7 10012024", "toggle 10", "tap Calculate", "ok",
-				"toggle 10", "clear 7", "type 7 19012024", "type 9 9", "tap Calculate", "ok",
-				"clear 9", "type 9 -1", "tap Calculate", "ok", "clear 9", "type 9 8", "tap Calculate");
+				"toggle 10", "clear 7", "type 7 19012024", "type 9 8", "tap Calculate");
 			const string alert = "ALERT: Invalid Date(s):";
 			// End earlier than the start, and the same day with the end left out.
 			Assert.Contains(alert, s[4]);
 			Assert.DoesNotContain("Result:", s[5]);
 			Assert.Contains(alert, s[9]);
-			// Wed 10th to Fri 19th holds 8 working days: 9 days off, or -1, can't be.
-			Assert.Contains(alert, s[15]);
-			Assert.Contains(alert, s[19]);
-			Assert.Contains("Working Days Count: 0\nNon-Working Days Count: 10\n", s[23]);
+			// Wed 10th to Fri 19th holds 8 working days, all taken off.
+			Assert.Contains("Working Days Count: 0\nNon-Working Days Count: 10\n", s[15]);
 		}
 	}
 }

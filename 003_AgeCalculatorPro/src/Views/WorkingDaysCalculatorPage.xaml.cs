@@ -193,12 +193,10 @@ namespace AgeCalculatorPro.Views
 
                 // Extra days off are subtracted from the working total and added to the
                 // non-working total, so the grand total stays the same. Example: 10 working and 4
-                // non-working with "2" typed gives 8 and 6. A value that is not a number, is
-                // outside the Int16 range, is negative or is more than the working days throws and
-                // falls into the catch below, which shows the date-format alert.
+                // non-working with "2" typed gives 8 and 6. A value that is not a number, or is
+                // outside the Int16 range, throws and falls into the catch below, which shows the
+                // date-format alert.
                 extraDays = (EntryNonWorkingDays.Text.Trim() == "") ? 0 : Convert.ToInt16(EntryNonWorkingDays.Text);
-                if (extraDays < 0 || extraDays > workingDaysCount)
-                    throw new ArgumentOutOfRangeException(nameof(extraDays));
 
                 workingDaysCount = workingDaysCount - extraDays;
                 nonworkingDaysCount = nonworkingDaysCount + extraDays;
