@@ -305,8 +305,7 @@ namespace AgeCalculatorPro.Views
 
         /// <summary>
         /// Any change to an input hides the result, so the numbers shown always match the current
-        /// inputs. The Thursday switch has no Toggled handler in the markup, so toggling it leaves
-        /// the result visible.
+        /// inputs.
         /// </summary>
         void EntryNonWorkingDays_TextChanged(Object sender, TextChangedEventArgs e)
         {
@@ -334,6 +333,11 @@ namespace AgeCalculatorPro.Views
         }
 
         void SwitchWednesday_Toggled(Object sender, ToggledEventArgs e)
+        {
+            VisibleResult(false);
+        }
+
+        void SwitchThursday_Toggled(Object sender, ToggledEventArgs e)
         {
             VisibleResult(false);
         }
