@@ -43,10 +43,11 @@ namespace AgeCalculatorPro.Views
             TimePickerStartTime.Format = constTimeFormat;
             TimePickerEndTime.Format = constTimeFormat;
 
-            // Both pickers start at the current time, so the difference is zero until one of them
-            // changes.
-            TimePickerStartTime.Time = DateTime.Now.TimeOfDay;
-            TimePickerEndTime.Time = DateTime.Now.TimeOfDay;
+            // Both pickers start at the same current time, in whole minutes as they show it, so the
+            // difference is zero until one of them changes and never counts hidden seconds.
+            var now = DateTime.Now;
+            TimePickerStartTime.Time = new TimeSpan(now.Hour, now.Minute, 0);
+            TimePickerEndTime.Time = TimePickerStartTime.Time;
             VisibleResult(false);
         }
         protected override void OnAppearing()
