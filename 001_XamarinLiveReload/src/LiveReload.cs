@@ -17,7 +17,11 @@ public static class LiveReload
   public static void Init()
   {
     if (DesignMode.IsDesignModeEnabled || initialized)
+    {
+      // Each new App calls this: once live reload is on, the new App's pages are the ones watched.
+      Xamarin.Live.Reload.ResourceMonitor.Watch(Application.Current);
       return;
+    }
 
     Init(Assembly.GetCallingAssembly());
   }

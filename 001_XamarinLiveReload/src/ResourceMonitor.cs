@@ -39,8 +39,16 @@ namespace Xamarin.Live.Reload
 		readonly HashSet<Page> pages = new HashSet<Page> ();
 
 		static ResourceMonitor current;
+		Application app;
+		bool building;
 
 		internal static ResourceMonitor Default { set => current = value; }
+
+		/// <summary>
+		/// A new App in the same process (Android recreating the activity, or LiveReload.Init with
+		/// options called before the App exists) is watched instead of the one current at Init.
+		/// </summary>
+		internal static void Watch (Application app) => current?.Attach (app);
 
 		public ResourceMonitor (ILiveChannel channel, XamlReload reloader, DynamicResourceProvider resourceProvider, MessageSerializer serializer)
 		{
@@ -50,8 +58,26 @@ namespace Xamarin.Live.Reload
 			this.serializer = serializer;
 			// Reloading touches UI, so every incoming resource is handled on the main thread.
 			subscription = this.channel.Stream.Subscribe (x => MainThread.Invoke (async () => await OnRenderAsync (x.Path, x.Content)));
-			Application.Current.PageAppearing += OnPageAppearing;
-			Application.Current.PageDisappearing += OnPageDisappearing;
+			Attach (Application.Current);
+		}
+
+		void Attach (Application app)
+		{
+			// A throwaway App built from new markup (TryCreateInstance) is not watched.
+			if (app == this.app || building)
+				return;
+			if (this.app != null) {
+				this.app.PageAppearing -= OnPageAppearing;
+				this.app.PageDisappearing -= OnPageDisappearing;
+			}
+			// The pages of the previous app are gone with it.
+			pathToPage.Clear ();
+			pageToPath.Clear ();
+			pages.Clear ();
+			if ((this.app = app) != null) {
+				app.PageAppearing += OnPageAppearing;
+				app.PageDisappearing += OnPageDisappearing;
+			}
 		}
 
 		void OnPageAppearing (object sender, Page page)
@@ -258,13 +284,15 @@ namespace Xamarin.Live.Reload
 
 		void SendReloadFailed (string path, Exception ex)
 		{
-			// Line and position are filled only for markup parse errors, otherwise null.
+			// Line and position are filled only for markup parse errors (XAML or malformed XML),
+			// otherwise null.
 			var pex = ex as XamlParseException;
+			var xex = ex as System.Xml.XmlException;
 			Task.Run (async () => await channel.SendAsync (serializer.Serialize (new ReloadFailed {
 				Error = ex.Message,
 				Path = path,
-				LineNumber = pex?.XmlInfo?.LineNumber,
-				LinePosition = pex?.XmlInfo?.LinePosition
+				LineNumber = pex?.XmlInfo?.LineNumber ?? xex?.LineNumber,
+				LinePosition = pex?.XmlInfo?.LinePosition ?? xex?.LinePosition
 			}.WithDeviceInfo ())));
 		}
 
@@ -276,7 +304,7 @@ namespace Xamarin.Live.Reload
 		/// <summary>
 		/// Returns null without a parameterless constructor or a resource id. The new markup is
 		/// visible only during construction; the stored markup is restored afterwards, even on
-		/// failure.
+		/// failure, and so is Application.Current, which a new Application makes itself.
 		/// </summary>
 		object TryCreateInstance (Type targetType, string xaml)
 		{
@@ -290,8 +318,10 @@ namespace Xamarin.Live.Reload
 
 			var assembly = targetType.Assembly.GetName ();
 			var backup = resourceProvider.GetResource (assembly, resource.Path);
+			var app = Application.Current;
 			try {
 				resourceProvider.SetResource (assembly, resource.Path, xaml);
+				building = true;
 				return Activator.CreateInstance (targetType, true);
 			} catch (TargetInvocationException ex) {
 				// Rethrows the constructor's own exception with its stack, so parse errors keep
@@ -299,7 +329,9 @@ namespace Xamarin.Live.Reload
 				ExceptionDispatchInfo.Capture (ex.InnerException).Throw ();
 				throw;
 			} finally {
+				building = false;
 				resourceProvider.SetResource (assembly, resource.Path, backup);
+				Application.Current = app;
 			}
 		}
 

@@ -26,8 +26,8 @@ namespace Xamarin.Live.Reload
 		/// </summary>
 		internal void Apply (object target, string xaml)
 		{
-			// Items, children and toolbar items from the previous load are removed so the new
-			// markup doesn't add to them.
+			// Items, children, toolbar items and x:Name registrations from the previous load are
+			// removed so the new markup doesn't add to them (or clash with their names).
 			if (target is MultiPage<ContentPage> m2 && m2.ItemsSource != null) {
 				m2.ItemsSource = null;
 			} else if (target is MultiPage<Page> m && m.ItemsSource != null) {
@@ -45,6 +45,8 @@ namespace Xamarin.Live.Reload
 			if (target is Page page) {
 				page.ToolbarItems.Clear ();
 			}
+			if (target is BindableObject bindable)
+				bindable.ClearValue (Xamarin.Forms.Internals.NameScope.NameScopeProperty);
 			if (target is VisualElement ve) {
 				ve.Resources = ResetResources (ve.Resources);
 			}

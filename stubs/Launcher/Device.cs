@@ -78,11 +78,20 @@ namespace Launcher
 			return output.Take();
 		}
 
-		/// <summary>Runs the work posted to the main thread (timers, other threads) while no command comes.</summary>
+		/// <summary>
+		/// Runs the work posted to the main thread (timers, other threads) while no command comes;
+		/// when it changed the screen (a live reload), the new screen is printed and its elements
+		/// are the ones the next command names.
+		/// </summary>
 		public void Pump()
 		{
+			var ran = false;
 			while (queue.RunOne(TimeSpan.Zero))
-				;
+				ran = true;
+			if (ran) {
+				Execute(() => true, print: false);
+				Print(onlyIfChanged: true);
+			}
 		}
 
 		/// <summary>Ends the activity and closes its windows.</summary>
@@ -226,7 +235,7 @@ namespace Launcher
 
 		// ---- the screen as text ----
 
-		void Print()
+		void Print(bool onlyIfChanged = false)
 		{
 			touchables.Clear();
 			var text = new StringBuilder();
@@ -241,6 +250,8 @@ namespace Launcher
 			}
 			if (Dialog.Top is AlertDialog dialog)
 				text.Append(DescribeDialog(dialog)).Append('\n');
+			if (onlyIfChanged && Screen == text.ToString())
+				return;
 			Screen = text.ToString();
 			output.Write(Screen);
 		}
