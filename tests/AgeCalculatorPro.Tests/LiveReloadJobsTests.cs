@@ -152,10 +152,11 @@ namespace AgeCalculatorPro.Tests
 				Until(device, () => Retained(other) == MessageKind.DeviceConnected);
 				device.Run("tap Leap Year Calculator");
 				Until(device, () => Sent(published, MessageKind.XamlAppeared).Any(json => json.Contains(LeapPage)));
-
-				EventStream.Default.Push(new MqttOptions("127.0.0.1") { Port = session.Port });
-				Until(device, () => Retained(session.Broker) == MessageKind.DeviceConnected && LiveChannel.Default.IsConnected.Value);
 			} finally {
+				// Back to the session's broker, announcing itself there again.
+				var hellos = Sent(session.Published, MessageKind.DeviceConnected, status).Length;
+				EventStream.Default.Push(new MqttOptions("127.0.0.1") { Port = session.Port });
+				Until(device, () => Sent(session.Published, MessageKind.DeviceConnected, status).Length > hellos);
 				Stop(device, dataDir);
 			}
 		}
@@ -226,6 +227,55 @@ namespace AgeCalculatorPro.Tests
 				Assert.Equal(original, CommandBus.Execute(new GetResource(AppName, LeapPage)));
 			} finally {
 				CommandBus.Execute(new UpdateResource(AppName, LeapPage, original));
+				Stop(device, dataDir);
+			}
+		}
+
+		[Fact]
+		public void ReloadsGoByPathPageAppXamlDictionarySourceAndCss()
+		{
+			var (device, dataDir) = Start();
+			var original = DynamicResourceProvider.Default.GetResource(AppName, LeapPage);
+			const string styles = "src/Styles/Extra.xaml", css = "src/Styles/app.css";
+			string Dictionary(string value) => "<ResourceDictionary xmlns='http://xamarin.com/schemas/2014/forms' xmlns:x='http://schemas.microsoft.com/winfx/2009/xaml'><x:String x:Key='Extra'>" + value + "</x:String></ResourceDictionary>";
+			string Stored(string path) => DynamicResourceProvider.Default.GetResource(AppName, path);
+			object Extra() => Application.Current.Resources.TryGetValue("Extra", out var value) ? value : null;
+			try {
+				// A page that isn't open: its XAML is kept for the next one built; broken XAML is
+				// answered and the kept XAML stays.
+				var next = original.Replace(YearLabel, "Text=\"Next year\"");
+				Reload(LeapPage, next);
+				Until(device, () => Sent(MessageKind.ResourceReloaded, LeapPage));
+				Reload(LeapPage, "<ContentPage");
+				Until(device, () => Sent(MessageKind.Error, LeapPage));
+				Assert.Equal(next, Stored(LeapPage));
+				Assert.Contains("\nNext year\n", device.Run("tap Leap Year Calculator"));
+
+				// A dictionary the app's resources merged from a source is swapped for the new one.
+				// (Its Source is set as XAML's Source= would; loading it needs Xamarin.Forms.Xaml's
+				// resource loader, which the DependencyService misses when an App came first.)
+				var merged = new ResourceDictionary { { "Extra", "old" } };
+				typeof(ResourceDictionary).GetField("_source", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(merged, new Uri(styles, UriKind.Relative));
+				Application.Current.Resources.MergedDictionaries.Add(merged);
+				Assert.Equal("old", Extra());
+				Reload(styles, Dictionary("new"));
+				Until(device, () => Sent(MessageKind.ResourceReloaded, styles));
+				Assert.Equal("new", Extra());
+
+				// App.xaml goes by its file name, in any folder.
+				Reload("App.xaml", Stored("src/App.xaml").Replace("#B391B9", "#00FF00"));
+				Until(device, () => Sent(MessageKind.ResourceReloaded, "App.xaml"));
+				Assert.Equal(Color.FromHex("#00FF00"), Application.Current.Resources["LeapYearPageLightColor"]);
+
+				// CSS is kept and answered; other files are only kept.
+				Reload(css, "label { color: red; }");
+				Until(device, () => Sent(MessageKind.ResourceReloaded, css));
+				Reload("notes.txt", "kept");
+				Until(device, () => Stored("notes.txt") == "kept");
+				Assert.Equal("label { color: red; }", Stored(css));
+				Assert.False(Sent(MessageKind.ResourceReloaded, "notes.txt"));
+			} finally {
+				DynamicResourceProvider.Default.SetResource(AppName, LeapPage, original);
 				Stop(device, dataDir);
 			}
 		}
