@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Launcher;
 using Xunit;
+using static AgeCalculatorPro.Tests.TestDevice;
 using FlyoutPage = Xamarin.Forms.FlyoutPage;
 
 namespace AgeCalculatorPro.Tests
@@ -9,19 +10,6 @@ namespace AgeCalculatorPro.Tests
 	// Jobs 2, 3, 4, 13 and 15, played on the device as a person would.
 	public class AgeAndSettingsJobsTests
 	{
-		// Runs the commands on a new device over a new data folder; the folder goes afterwards.
-		internal static void OnDevice(Action<Device, string> test)
-		{
-			var dataDir = Path.Combine(Path.GetTempPath(), "acp-" + Guid.NewGuid().ToString("N"));
-			var device = Device.Start(dataDir);
-			try {
-				test(device, dataDir);
-			} finally {
-				device.Stop();
-				Directory.Delete(dataDir, true);
-			}
-		}
-
 		internal static string Run(Device device, params string[] commands)
 		{
 			string printed = "";

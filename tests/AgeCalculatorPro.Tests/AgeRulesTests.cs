@@ -7,6 +7,7 @@ using AgeCalculatorPro.CustomRenders;
 using Launcher;
 using Xunit;
 using static AgeCalculatorPro.Tests.AgeAndSettingsJobsTests;
+using static AgeCalculatorPro.Tests.TestDevice;
 
 namespace AgeCalculatorPro.Tests
 {

@@ -11,14 +11,9 @@ namespace AgeCalculatorPro.Tests
 		// Plays the commands on a new device (first run) and returns what each printed.
 		internal static string[] Play(params string[] commands)
 		{
-			var dataDir = Path.Combine(Path.GetTempPath(), "acp-" + Guid.NewGuid().ToString("N"));
-			var device = Device.Start(dataDir);
-			try {
-				return commands.Select(device.Run).ToArray();
-			} finally {
-				device.Stop();
-				Directory.Delete(dataDir, true);
-			}
+			string[] printed = null;
+			TestDevice.OnDevice((device, _) => printed = commands.Select(device.Run).ToArray());
+			return printed;
 		}
 
 		[Fact]

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using Java.Interop;
 using Launcher;
 using Xunit;
+using static AgeCalculatorPro.Tests.TestDevice;
 
 // The app's Xamarin.Forms state is process-wide: one device at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,12 +14,6 @@ namespace AgeCalculatorPro.Tests
 {
 	public class DeviceTests
 	{
-		static (Device, string) Start()
-		{
-			var dataDir = Path.Combine(Path.GetTempPath(), "acp-" + Guid.NewGuid().ToString("N"));
-			return (Device.Start(dataDir), dataDir);
-		}
-
 		[Fact]
 		public void FirstRunStoresTheDefaultsAndOpensTheMenuOverTheAgeCalculator()
 		{
@@ -37,8 +32,7 @@ namespace AgeCalculatorPro.Tests
 				device.Run("back");
 				Assert.StartsWith("# Age Calculator\n", device.Screen);
 			} finally {
-				device.Stop();
-				Directory.Delete(dataDir, true);
+				Stop(device, dataDir);
 			}
 		}
 
@@ -52,8 +46,7 @@ namespace AgeCalculatorPro.Tests
 				Assert.Null(TypeManager.GetJavaToManagedType("android/support/customtabs/CustomTabsIntent$Missing"));
 				Assert.Null(TypeManager.GetJavaToManagedType("java/lang/Object"));
 			} finally {
-				device.Stop();
-				Directory.Delete(dataDir, true);
+				Stop(device, dataDir);
 			}
 		}
 	}

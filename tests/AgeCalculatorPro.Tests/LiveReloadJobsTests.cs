@@ -23,6 +23,7 @@ using Xamarin.Live.Reload;
 using Xamarin.Live.Reload.Commands;
 using Xamarin.Live.Reload.Events;
 using Xunit;
+using static AgeCalculatorPro.Tests.TestDevice;
 
 namespace AgeCalculatorPro.Tests
 {
@@ -88,18 +89,6 @@ namespace AgeCalculatorPro.Tests
 		{
 			this.session = session;
 			session.Published.Clear();
-		}
-
-		static (Device, string) Start()
-		{
-			var dataDir = Path.Combine(Path.GetTempPath(), "acp-" + Guid.NewGuid().ToString("N"));
-			return (Device.Start(dataDir), dataDir);
-		}
-
-		static void Stop(Device device, string dataDir)
-		{
-			device.Stop();
-			Directory.Delete(dataDir, true);
 		}
 
 		/// <summary>Runs the device's main thread until the condition holds (10 s at most).</summary>
@@ -287,6 +276,5 @@ namespace AgeCalculatorPro.Tests
 			((IAsyncResult)task).AsyncWaitHandle.WaitOne();
 		}
 
-		static string Play(Device device, params string[] commands) => string.Concat(commands.Select(device.Run));
 	}
 }

@@ -8,6 +8,7 @@ using AgeCalculatorPro.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static AgeCalculatorPro.Tests.TestDevice;
 using AView = Android.Views.View;
 using Device = Launcher.Device;
 using MarginLayoutParams = Android.Views.ViewGroup.MarginLayoutParams;
@@ -23,19 +24,13 @@ namespace AgeCalculatorPro.Tests
 		static void OnDevice(Action<Device> test, TextWriter echo = null)
 		{
 			var culture = CultureInfo.CurrentCulture;
-			var dataDir = Path.Combine(Path.GetTempPath(), "acp-" + Guid.NewGuid().ToString("N"));
 			CultureInfo.CurrentCulture = new CultureInfo("en-US");
-			var device = Device.Start(dataDir, echo);
 			try {
-				test(device);
+				TestDevice.OnDevice((device, _) => test(device), echo);
 			} finally {
-				device.Stop();
 				CultureInfo.CurrentCulture = culture;
-				Directory.Delete(dataDir, true);
 			}
 		}
-
-		static string Play(Device device, params string[] commands) => string.Concat(commands.Select(device.Run));
 
 		static Page CurrentPage() => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
 
