@@ -47,11 +47,13 @@ namespace Java.Interop
 		{
 			int slash = className.LastIndexOf('/');
 			var package = slash >= 0 ? className.Substring(0, slash) : "";
-			List<Converter<string, Type>> lookups;
-			lock (packageLookup)
-				if (!packageLookup.TryGetValue(package, out lookups))
+			Converter<string, Type>[] lookups;
+			lock (packageLookup) {
+				if (!packageLookup.TryGetValue(package, out var registered))
 					return null;
-			foreach (var lookup in lookups.ToArray()) {
+				lookups = registered.ToArray();
+			}
+			foreach (var lookup in lookups) {
 				var type = lookup(className);
 				if (type != null)
 					return type;

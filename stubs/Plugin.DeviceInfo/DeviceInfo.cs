@@ -27,7 +27,7 @@ namespace Plugin.DeviceInfo.Abstractions
 		bool IsDevice { get; }
 	}
 
-	public enum Platform { Unknown, Android, iOS, WindowsPhone, Windows, Tizen, macOS, tvOS, watchOS }
+	public enum Platform { Windows }
 
-	public enum Idiom { Unknown, Phone, Tablet, Desktop, TV, Watch, Car }
+	public enum Idiom { Desktop }
 }

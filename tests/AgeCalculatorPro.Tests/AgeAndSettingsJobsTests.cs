@@ -10,15 +10,6 @@ namespace AgeCalculatorPro.Tests
 	// Jobs 2, 3, 4, 13 and 15, played on the device as a person would.
 	public class AgeAndSettingsJobsTests
 	{
-		internal static string Run(Device device, params string[] commands)
-		{
-			string printed = "";
-			foreach (var command in commands)
-				printed = device.Run(command);
-			Assert.DoesNotContain("ERROR:", printed);
-			return printed;
-		}
-
 		static FlyoutPage Main => (FlyoutPage)Xamarin.Forms.Application.Current.MainPage;
 
 		[Fact]

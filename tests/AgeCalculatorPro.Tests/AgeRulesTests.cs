@@ -90,9 +90,7 @@ namespace AgeCalculatorPro.Tests
 				device.Stop();
 				var again = Device.Start(dataDir);
 				try {
-					Dictionary<string, object> stored;
-					using (var file = File.OpenRead(Path.Combine(dataDir, "PropertyStore.forms")))
-						stored = (Dictionary<string, object>)new DataContractSerializer(typeof(Dictionary<string, object>)).ReadObject(file);
+					var stored = StoredProperties(dataDir);
 					Assert.Equal("yyyy/MM/dd", stored["DateFormat"]);
 					Assert.Equal("HH:mm", stored["TimeFormat"]);
 					Assert.Contains("[5] entry: (YYYY/MM/DD)\n", Run(again, "back"));

@@ -19,9 +19,7 @@ namespace AgeCalculatorPro.Tests
 		{
 			var (device, dataDir) = Start();
 			try {
-				Dictionary<string, object> stored;
-				using (var file = File.OpenRead(Path.Combine(dataDir, "PropertyStore.forms")))
-					stored = (Dictionary<string, object>)new DataContractSerializer(typeof(Dictionary<string, object>)).ReadObject(file);
+				var stored = StoredProperties(dataDir);
 				Assert.Equal("1", stored["ID"]);
 				Assert.Equal("dd/MM/yyyy", stored["DateFormat"]);
 				Assert.Equal("hh:mm tt", stored["TimeFormat"]);

@@ -30,8 +30,8 @@ namespace AgeCalculatorPro.Tests
 	/// <summary>
 	/// A broker on 127.0.0.1 and live reload switched on once for the process (the test build's app
 	/// has no live-reload metadata); each job starts its own device, whose App the library then
-	/// watches. Afterwards the channel is closed and the XAML provider taken away, so later device
-	/// tests run as without live reload.
+	/// watches. Afterwards the channel is closed and the XAML provider taken away: later device
+	/// tests load their XAML as without live reload, and what the library still sends goes nowhere.
 	/// </summary>
 	public sealed class LiveReloadSession : IDisposable
 	{
@@ -47,6 +47,7 @@ namespace AgeCalculatorPro.Tests
 			LiveReload.Init(new MqttOptions("127.0.0.1") { Port = Port });
 			for (var i = 0; i < 200 && !LiveChannel.Default.IsConnected.Value; i++)
 				Thread.Sleep(50);
+			Assert.True(LiveChannel.Default.IsConnected.Value);
 		}
 
 		public static MqttServer StartBroker(int port, ConcurrentQueue<(string, byte[])> published)
@@ -122,7 +123,7 @@ namespace AgeCalculatorPro.Tests
 			var status = Host + "/status";
 			MessageKind? Retained(MqttServer broker) => broker.GetRetainedMessageAsync(status).Result?.Payload.FirstSpan[0] is byte b ? (MessageKind)b : null;
 			try {
-				Assert.Equal(MessageKind.DeviceConnected, Retained(session.Broker));
+				Until(device, () => Retained(session.Broker) == MessageKind.DeviceConnected);
 
 				// Dropped by the broker: its last will stands in until it is back.
 				session.Broker.DisconnectClientAsync(Session.ClientId, new MqttServerClientDisconnectOptions()).Wait();

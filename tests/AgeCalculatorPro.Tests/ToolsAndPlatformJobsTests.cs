@@ -20,24 +20,12 @@ namespace AgeCalculatorPro.Tests
 		static readonly string[] Pages = { "Age Calculator", "Date to Date Calculator", "Add/Subtract from a date", "Working Days Calculator",
 			"Weekday Calculator", "Days Countdown", "Week Number", "Dates by Week Number", "Leap Year Calculator", "Time Calculator" };
 
-		/// <summary>A new device in an en-US locale (Sunday weeks, M/d/yyyy short dates, AM/PM).</summary>
-		static void OnDevice(Action<Device> test, TextWriter echo = null)
-		{
-			var culture = CultureInfo.CurrentCulture;
-			CultureInfo.CurrentCulture = new CultureInfo("en-US");
-			try {
-				TestDevice.OnDevice((device, _) => test(device), echo);
-			} finally {
-				CultureInfo.CurrentCulture = culture;
-			}
-		}
-
 		static Page CurrentPage() => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
 
 		[Fact]
 		public void TimeCalculatorGivesTheDifferenceOfTwoPickedTimes()
 		{
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				Play(device, "tap Time Calculator", "tap 5", "time 9:30", "tap 6", "time 17:45", "tap Calculate");
 				Assert.Contains("[5] time: 09:30 AM\nEnd Time\n[6] time: 05:45 PM\n", device.Screen);
 				Assert.Contains("Result:\nTime difference is: 08:15\n", device.Screen);
@@ -47,7 +35,7 @@ namespace AgeCalculatorPro.Tests
 		[Fact]
 		public void WeekNumberGivesTheWeekOfAPickedDateAndAlertsOnABadOne()
 		{
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				Play(device, "tap Week Number", "tap ...", "date 2026-03-15", "tap Calculate");
 				Assert.Contains("Result:\n15/03/2026: Week 12 (GregorianCalendar)\n", device.Screen);
 				Play(device, "clear 5", "type 5 3102", "tap Calculate");
@@ -60,7 +48,7 @@ namespace AgeCalculatorPro.Tests
 		[Fact]
 		public void DatesByWeekNumberGivesTheSundayToSaturdayOfTheWeekAndAlertsOnBadInput()
 		{
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				Play(device, "tap Dates by Week Number", "type 5 10", "type 6 2026", "tap Calculate");
 				Assert.Contains("Result:\nWeek Start date: 3/1/2026\nWeek End date: 3/7/2026\n", device.Screen);
 				Play(device, "clear 6", "tap Calculate");
@@ -75,7 +63,7 @@ namespace AgeCalculatorPro.Tests
 			const string store = "https://play.google.com/store/apps/details?id=com.lorretec.agecalculatorpro";
 			const string share = "SHARE: Share the app | Age Calculator Plus | " + store + "\n", rate = "OPEN: " + store + "\n";
 			const string mail = "OPEN: mailto:feedback@agecalculator.example?subject=AgeCalculatorPlus-Feedback\n";
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				Assert.StartsWith(share, device.Run("tap Share to others"));
 				device.Run("menu");
 				Assert.StartsWith(rate, device.Run("tap Rate this App"));
@@ -97,7 +85,7 @@ namespace AgeCalculatorPro.Tests
 			const string zeros = "ca-app-pub-0000000000000000/0000000000", placeholder = "YOUR_AD_UNIT_ID";
 			var units = new[] { zeros, zeros, zeros, zeros, zeros, placeholder, placeholder, placeholder, "ca-app-pub-XXXXXXXXXXXXXXXX/XXXXXXXXXX", placeholder, zeros };
 			var log = new StringWriter();
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				foreach (var (page, unit) in Pages.Append("Control Settings").Zip(units)) {
 					Play(device, "menu", "tap " + page);
 					Assert.Contains($"\nad: LARGE_BANNER 320x100 {unit} loaded\n", device.Screen);
@@ -113,7 +101,7 @@ namespace AgeCalculatorPro.Tests
 		[Fact]
 		public void PickerRenderersGiveBorderlessNativeControlsAndCentreTheTime()
 		{
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				device.Run("tap Time Calculator");
 				var time = Assert.IsType<BorderlessTimePickerRenderer>(Platform.GetRenderer(CurrentPage().FindByName<TimePicker>("TimePickerStartTime")));
 				AssertBorderless(time, time.Control);
@@ -138,7 +126,7 @@ namespace AgeCalculatorPro.Tests
 		[Fact]
 		public void TimeDifferenceCountsOnlyTheMinutesShownIn12And24HourFormats()
 		{
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				device.Run("tap Time Calculator");
 				var start = DateTime.ParseExact(Regex.Match(device.Screen, @"\[5\] time: (.+)\n").Groups[1].Value, "hh:mm tt", CultureInfo.CurrentCulture).TimeOfDay;
 				var gap = new TimeSpan(23, 59, 0) - start;
@@ -159,7 +147,7 @@ namespace AgeCalculatorPro.Tests
 		[Fact]
 		public void WeekRulesFollowTheLocaleAndWeeksCrossTheYearEnd()
 		{
-			OnDevice(device => {
+			OnDevice((device, _) => {
 				Play(device, "tap Week Number", "type 5 01012021", "tap Calculate");
 				Assert.Contains("01/01/2021: Week 1 (GregorianCalendar)\n", device.Screen);
 				CultureInfo.CurrentCulture = new CultureInfo("de-DE");

@@ -8,10 +8,7 @@ namespace Xamarin.Live.Reload
 	/// </summary>
 	public enum MessageKind : byte
 	{
-		Methods = 1,
-		Request,
-		Response,
-		Error,
+		Error = 1,
 		DeviceConnected,
 		DeviceDisconnected,
 		ReloadResource,
