@@ -94,17 +94,14 @@ public static class LiveReload
 
     AppDomain.CurrentDomain.UnhandledException += (sender, args) =>
     {
-      if (!args.IsTerminating)
-      {
-        LiveChannel.Default
-                   .SendAsync(MessageSerializer.Default
-                                               .Serialize(
-                                                  new Xamarin.Live.Reload.Messages.UnhandledException()
-                                                  {
-                                                    Error = args.ExceptionObject.ToString()
-                                                  }
-                                                    .WithDeviceInfo())).Wait();
-      }
+      LiveChannel.Default
+                 .SendAsync(MessageSerializer.Default
+                                             .Serialize(
+                                                new Xamarin.Live.Reload.Messages.UnhandledException()
+                                                {
+                                                  Error = args.ExceptionObject.ToString()
+                                                }
+                                                  .WithDeviceInfo())).Wait();
     };
 
     // Set only after every step succeeds, so if anything above throws, a later call tries again.

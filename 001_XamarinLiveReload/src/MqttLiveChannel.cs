@@ -77,6 +77,7 @@ namespace Xamarin.Live.Reload
 		{
 			disposed = true;
 			Interlocked.Exchange(ref onConnectedSubscription, null)?.Dispose();
+			Interlocked.Exchange(ref optionsSubscription, null)?.Dispose();
 			Interlocked.Exchange(ref streamSubscription, null)?.Dispose();
 			Interlocked.Exchange(ref client, null)?.Dispose();
 			isConnected.Report(false);

@@ -41,6 +41,7 @@ namespace Xamarin.Live.Reload
 		static ResourceMonitor current;
 		Application app;
 		bool building;
+		int reloading;
 
 		internal static ResourceMonitor Default { set => current = value; }
 
@@ -139,9 +140,11 @@ namespace Xamarin.Live.Reload
 			var appeared = (bool)page.GetValue (HasAppeared);
 
 			// Detached so the page's own Disappearing/Appearing during the reload don't untrack it
-			// or send appeared/disappeared messages.
-			Application.Current.PageAppearing -= OnPageAppearing;
-			Application.Current.PageDisappearing -= OnPageDisappearing;
+			// or send appeared/disappeared messages; reloads that overlap detach and reattach once.
+			if (reloading++ == 0) {
+				Application.Current.PageAppearing -= OnPageAppearing;
+				Application.Current.PageDisappearing -= OnPageDisappearing;
+			}
 			try {
 				await page.FadeTo (0, 150, Easing.CubicInOut);
 				if (appeared) page.SendDisappearing ();
@@ -154,11 +157,13 @@ namespace Xamarin.Live.Reload
 				SendReloadFailed (path, ex);
 			} finally {
 				// Runs on success and failure, so the page always fades back in and the handlers
-				// are reattached.
+				// are reattached when the last overlapping reload ends.
 				if (appeared) page.SendAppearing ();
 				await page.FadeTo (1, 150, Easing.CubicInOut);
-				Application.Current.PageAppearing += OnPageAppearing;
-				Application.Current.PageDisappearing += OnPageDisappearing;
+				if (--reloading == 0) {
+					Application.Current.PageAppearing += OnPageAppearing;
+					Application.Current.PageDisappearing += OnPageDisappearing;
+				}
 			}
 		}
 
@@ -167,6 +172,7 @@ namespace Xamarin.Live.Reload
 			var assembly = app.GetType ().Assembly.GetName ();
 			var backup = resourceProvider.GetResource (assembly, path);
 			try {
+				resourceProvider.SetResource (assembly, path, xaml);
 				// When the app type can be built from the markup, only its resources are taken
 				// over; the running app object stays.
 				if (TryCreateInstance (app.GetType (), xaml) is Application clone) {

@@ -64,6 +64,14 @@ namespace AgeCalculatorPro.Tests
 				Assert.Contains("ALERT: Invalid Date(s)", screen);
 				Assert.DoesNotContain("Years", Run(device, "ok"));
 			});
+			// Picked dates and today's end date on a device that writes dates with dots.
+			OnDevice((device, _) => {
+				var screen = Run(device, "back", "tap 6", "date 1985-07-04", "tap Calculate");
+				Assert.Contains("[8] entry: " + DateTime.Now.ToString("dd'/'MM'/'yyyy") + "\n", screen);
+				Assert.Contains("Next Birthday", screen);
+				screen = Run(device, "tap 9", "date 2025-07-04", "toggle 11", "tap Calculate");
+				Assert.Contains("Years\n40\nMonths\n00\nDays\n01\n", screen);
+			}, locale: "de-DE");
 		}
 
 		[Fact]
@@ -80,6 +88,10 @@ namespace AgeCalculatorPro.Tests
 				Assert.Contains("ALERT: Invalid Date(s): - Dates should be in correct format. (OR) - Start Date should be earlier. [OK]", screen);
 				Assert.DoesNotContain("Years", Run(device, "ok"));
 			});
+			OnDevice((device, _) => {
+				var screen = Run(device, "tap Date to Date Calculator", "tap 6", "date 2020-01-31", "tap 9", "date 2021-03-01", "toggle 11", "tap Calculate");
+				Assert.Contains("Years\n1\nMonths\n01\nDays\n02\nHours\n00:00\n", screen);
+			}, locale: "de-DE");
 		}
 
 		[Fact]

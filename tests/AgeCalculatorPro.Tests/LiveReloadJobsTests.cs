@@ -156,6 +156,7 @@ namespace AgeCalculatorPro.Tests
 		{
 			var (device, dataDir) = Start();
 			var original = DynamicResourceProvider.Default.GetResource(AppName, LeapPage);
+			var originalApp = DynamicResourceProvider.Default.GetResource(AppName, "src/App.xaml");
 			try {
 				Until(device, () => Sent(MessageKind.XamlAppeared, "src/Views/MenuPage.xaml"));
 				device.Run("tap Leap Year Calculator");
@@ -185,14 +186,21 @@ namespace AgeCalculatorPro.Tests
 				Until(device, () => Sent(MessageKind.ResourceReloaded, "src/App.xaml"));
 				Assert.Equal(Color.FromHex("#FF0000"), Application.Current.Resources["LeapYearPageLightColor"]);
 				Assert.DoesNotContain("Which year?", Play(device, "", "menu", "tap Leap Year Calculator"));
+
+				// A broken App.xaml after it keeps the last good one, stored and applied.
+				Reload("src/App.xaml", "<Application");
+				Until(device, () => Sent(MessageKind.Error, "src/App.xaml"));
+				Assert.Equal(app, DynamicResourceProvider.Default.GetResource(AppName, "src/App.xaml"));
+				Assert.Equal(Color.FromHex("#FF0000"), Application.Current.Resources["LeapYearPageLightColor"]);
 			} finally {
 				DynamicResourceProvider.Default.SetResource(AppName, LeapPage, original);
+				DynamicResourceProvider.Default.SetResource(AppName, "src/App.xaml", originalApp);
 				Stop(device, dataDir);
 			}
 		}
 
 		[Fact]
-		public void Job21_SendsUnobservedTaskExceptionsAndServesTheCommandBus()
+		public void Job21_SendsUnobservedTaskExceptionsAndCrashesAndServesTheCommandBus()
 		{
 			var (device, dataDir) = Start();
 			var original = CommandBus.Execute(new GetResource(AppName, LeapPage));
@@ -204,6 +212,15 @@ namespace AgeCalculatorPro.Tests
 					GC.WaitForPendingFinalizers();
 					return Sent(session.Published, MessageKind.UnhandledException).Any(json => json.Contains(message));
 				});
+
+				// A crash on a worker thread: the runtime hands it on as terminating.
+				var crash = "crash " + Guid.NewGuid();
+				var onCrash = (UnhandledExceptionEventHandler)typeof(AppContext).GetField("UnhandledException", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				Task.Run(() => {
+					foreach (UnhandledExceptionEventHandler handler in onCrash.GetInvocationList().Where(h => h.Method.DeclaringType.Assembly == typeof(LiveReload).Assembly))
+						handler(AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(new InvalidOperationException(crash), true));
+				}).Wait();
+				Until(device, () => Sent(session.Published, MessageKind.UnhandledException).Any(json => json.Contains(crash)));
 
 				// A page built after UpdateResource takes its XAML; ApplyXamlAsync rebuilds it.
 				CommandBus.Execute(new UpdateResource(AppName, LeapPage, original.Replace(YearLabel, "Text=\"Year to check\"")));

@@ -11,17 +11,18 @@ namespace AgeCalculatorPro.Tests
 {
 	/// <summary>
 	/// The device the tests play on: each starts from MainActivity over a new data folder (a first
-	/// run), in an en-US locale (Sunday weeks, M/d/yyyy short dates, English names, AM/PM).
+	/// run), in an en-US locale (Sunday weeks, M/d/yyyy short dates, English names, AM/PM) unless
+	/// another is given.
 	/// </summary>
 	static class TestDevice
 	{
 		static CultureInfo culture;
 
-		public static (Device, string) Start(TextWriter echo = null)
+		public static (Device, string) Start(TextWriter echo = null, string locale = "en-US")
 		{
 			var dataDir = Path.Combine(Path.GetTempPath(), "acp-" + Guid.NewGuid().ToString("N"));
 			culture = CultureInfo.CurrentCulture;
-			CultureInfo.CurrentCulture = new CultureInfo("en-US");
+			CultureInfo.CurrentCulture = new CultureInfo(locale);
 			return (Device.Start(dataDir, echo), dataDir);
 		}
 
@@ -33,9 +34,9 @@ namespace AgeCalculatorPro.Tests
 			Directory.Delete(dataDir, true);
 		}
 
-		public static void OnDevice(Action<Device, string> test, TextWriter echo = null)
+		public static void OnDevice(Action<Device, string> test, TextWriter echo = null, string locale = "en-US")
 		{
-			var (device, dataDir) = Start(echo);
+			var (device, dataDir) = Start(echo, locale);
 			try {
 				test(device, dataDir);
 			} finally {

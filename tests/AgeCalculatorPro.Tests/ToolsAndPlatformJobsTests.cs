@@ -43,6 +43,10 @@ namespace AgeCalculatorPro.Tests
 				Assert.Contains("ALERT: Invalid Date: Enter valid Date. [OK]", device.Screen);
 				Assert.DoesNotContain("Result:", device.Run("ok"));
 			});
+			OnDevice((device, _) => {
+				Play(device, "tap Week Number", "tap ...", "date 2026-03-15", "tap Calculate");
+				Assert.Contains("Result:\n15/03/2026: Week 11 (GregorianCalendar)\n", device.Screen);
+			}, locale: "de-DE");
 		}
 
 		[Fact]

@@ -84,11 +84,11 @@ namespace Xamarin.Live.Reload.Messages
 		{
 			/// <summary>
 			/// Physical address of the first Ethernet or Wi-Fi interface, followed by the process
-			/// id.
+			/// id; null without such an interface.
 			/// </summary>
 			public string Id { get; } = NetworkInterface.GetAllNetworkInterfaces ()
 				.Where (nic => nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet || nic.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
-				.Select (nic => nic.GetPhysicalAddress ().ToString () + Process.GetCurrentProcess ().Id).First ();
+				.Select (nic => nic.GetPhysicalAddress ().ToString () + Process.GetCurrentProcess ().Id).FirstOrDefault ();
 
 			readonly string version;
 			readonly string build;

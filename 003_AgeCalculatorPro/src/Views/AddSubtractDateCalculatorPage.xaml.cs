@@ -31,7 +31,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_DateSelected(object sender, DateChangedEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
@@ -45,7 +45,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_Unfocused(object sender, FocusEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }        
         protected override void OnAppearing()
@@ -244,9 +244,9 @@ namespace AgeCalculatorPro.Views
                     calDate = calDate.AddSeconds(Convert.ToInt32(EntrySeconds.Text) * multiply);
                 }
                 LabelResult1.Text = calDate.Date.ToString(constDateFormat);
-                // The result time always uses a fixed 12-hour "hh:mm:ss" pattern, whatever the
+                // The result time always uses a fixed 12-hour "hh:mm:ss tt" pattern, whatever the
                 // saved time format.
-                LabelResult2.Text = calDate.ToString("hh:mm:ss");
+                LabelResult2.Text = calDate.ToString("hh:mm:ss tt");
                 LabelResult3.Text = calDate.Date.ToString("dddd");
                 VisibleResult(true);
             }

@@ -13,7 +13,7 @@ namespace AgeCalculatorPro.Views
         {
             // Copies the picked date back into the entry, which raises TextChanged and refreshes
             // the weekday label.
-            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat);
+            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 

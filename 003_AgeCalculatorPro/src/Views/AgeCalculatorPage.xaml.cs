@@ -100,7 +100,7 @@ namespace AgeCalculatorPro.Views
             // format. This keeps it parseable by the same ParseExact call as typed input.
             DatePickerEndDate.Date = DateTime.Now;
             TimePickerEndDate.Time = DateTime.Now.TimeOfDay;
-            EntryEndDate.Text = DateTime.Now.ToString(constDateFormat);
+            EntryEndDate.Text = DateTime.Now.ToString(constDateFormat, CultureInfo.InvariantCulture);
 
             DatePickerDateOfBirth.Date = DateTime.Now;
             TimePickerDateOfBirth.Time = DateTime.Now.TimeOfDay;
@@ -302,13 +302,13 @@ namespace AgeCalculatorPro.Views
         {
             // Picked dates are written back in the stored format, so typed and picked input take
             // the same parse path.
-            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat);
+            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
         void DatePickerEndDate_DateSelected(object sender, Xamarin.Forms.DateChangedEventArgs e)
         {
-            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat);           
+            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);           
             VisibleResult(false);
         }
 
@@ -366,7 +366,7 @@ namespace AgeCalculatorPro.Views
         {
             // Losing focus also copies the picker's date, so closing the dialog without a change
             // still fills the entry with the picker's current value.
-            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat);
+            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
     }

@@ -226,14 +226,14 @@ namespace AgeCalculatorPro.Views
         {
             // The picker date is written in the same saved format that ParseExact expects, so a
             // picked date always parses.
-            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat);
+            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             // Any change to an input hides the result so it never shows figures for different
             // dates.
             VisibleResult(false);
         }
         private void DatePickerEndDate_DateSelected(object sender, DateChangedEventArgs e)
         {
-            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat);
+            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
         private string GetAMPM(int hours, int minutes)
@@ -287,13 +287,13 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDateOfBirth_Unfocused(object sender, FocusEventArgs e)
         {
-            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat);
+            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
         private void DatePickerEndDate_Unfocused(object sender, FocusEventArgs e)
         {
-            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat);
+            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 

@@ -30,7 +30,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_DateSelected(object sender, DateChangedEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             Clear(false);
         }
 
@@ -42,7 +42,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_Unfocused(object sender, FocusEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
             Clear(false);
         }
 
@@ -152,7 +152,7 @@ namespace AgeCalculatorPro.Views
                 // Round-trips the current time through the date format so that any time-of-day
                 // part the format omits is dropped. With a date-only format, vToday lands at
                 // midnight and the span counts whole days.
-                var vToday = DateTime.ParseExact(DateTime.Now.ToString(vFormatDate), vFormatDate, CultureInfo.InvariantCulture);
+                var vToday = DateTime.ParseExact(DateTime.Now.ToString(vFormatDate, CultureInfo.InvariantCulture), vFormatDate, CultureInfo.InvariantCulture);
 
                 var vSpan = vDate.Subtract(vToday);
 

@@ -29,7 +29,7 @@ namespace AgeCalculatorPro.Views
         private void DatePickerDate_DateSelected(object sender, DateChangedEventArgs e)
         {
             // The picked date is written back in the user's format so ParseExact can read it.
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
 
             Clear(false);
         }
@@ -42,7 +42,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_Unfocused(object sender, FocusEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
 
             Clear(false);
         }

@@ -42,7 +42,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_DateSelected(object sender, DateChangedEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
 
             Clear(false);
         }
@@ -55,7 +55,7 @@ namespace AgeCalculatorPro.Views
 
         private void DatePickerDate_Unfocused(object sender, FocusEventArgs e)
         {
-            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat);
+            EntryDate.Text = DatePickerDate.Date.ToString(constDateFormat, CultureInfo.InvariantCulture);
 
             Clear(false);
         }

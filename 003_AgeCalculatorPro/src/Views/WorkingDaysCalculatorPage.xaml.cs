@@ -219,13 +219,13 @@ namespace AgeCalculatorPro.Views
 
         void DatePickerDateOfBirth_DateSelected(Object sender, DateChangedEventArgs e)
         {
-            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat);
+            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat, System.Globalization.CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
         void DatePickerEndDate_DateSelected(Object sender, DateChangedEventArgs e)
         {
-            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat);
+            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat, System.Globalization.CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
@@ -265,13 +265,13 @@ namespace AgeCalculatorPro.Views
 
         void DatePickerDateOfBirth_Unfocused(Object sender, FocusEventArgs e)
         {
-            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat);
+            EntryDateOfBirth.Text = DatePickerDateOfBirth.Date.ToString(constDateFormat, System.Globalization.CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
         void DatePickerEndDate_Unfocused(Object sender, FocusEventArgs e)
         {
-            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat);
+            EntryEndDate.Text = DatePickerEndDate.Date.ToString(constDateFormat, System.Globalization.CultureInfo.InvariantCulture);
             VisibleResult(false);
         }
 
