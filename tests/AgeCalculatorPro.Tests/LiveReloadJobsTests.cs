@@ -219,7 +219,7 @@ namespace AgeCalculatorPro.Tests
 				Task.Run(() => {
 					foreach (UnhandledExceptionEventHandler handler in onCrash.GetInvocationList().Where(h => h.Method.DeclaringType.Assembly == typeof(LiveReload).Assembly))
 						handler(AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(new InvalidOperationException(crash), true));
-				}).Wait();
+				});
 				Until(device, () => Sent(session.Published, MessageKind.UnhandledException).Any(json => json.Contains(crash)));
 
 				// A page built after UpdateResource takes its XAML; ApplyXamlAsync rebuilds it.

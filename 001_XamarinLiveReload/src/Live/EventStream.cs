@@ -12,7 +12,7 @@ namespace Xamarin.Live
 	{
 		public static IEventStream Default { get; } = new EventStream();
 
-		readonly ISubject<object> events = Subject.Synchronize(new Subject<object>());
+		readonly ISubject<object> events = new Subject<object>();
 
 		public void Push<TEvent>(TEvent args) => events.OnNext(args);
 
