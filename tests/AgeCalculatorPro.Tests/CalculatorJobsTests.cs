@@ -70,12 +70,12 @@ namespace AgeCalculatorPro.Tests
 			var s = Play("menu", "tap Days Countdown", "type 5 " + DateTime.Today.AddDays(100).ToString("ddMMyyyy"), "tap Calculate",
 				"clear 5", "type 5 1234", "tap Calculate", "ok");
 			Assert.Contains("100 days to go!", s[3]);
-			var dotted = PlayIn("de-DE", "menu", "tap Days Countdown", "type 5 " + DateTime.Today.AddDays(100).ToString("ddMMyyyy"), "tap Calculate",
-				"tap 6", "date " + DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"), "tap Calculate");
-			Assert.Contains("100 days to go!", dotted[3]);
-			Assert.Contains("10 days to go!", dotted[6]);
 			Assert.Contains("ALERT: Invalid Date: Enter valid Date.", s[6]);
 			Assert.DoesNotContain("Result:", s[7]);
+			s = PlayIn("de-DE", "menu", "tap Days Countdown", "type 5 " + DateTime.Today.AddDays(100).ToString("ddMMyyyy"), "tap Calculate",
+				"tap 6", "date " + DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"), "tap Calculate");
+			Assert.Contains("100 days to go!", s[3]);
+			Assert.Contains("10 days to go!", s[6]);
 		}
 
 		[Fact]
