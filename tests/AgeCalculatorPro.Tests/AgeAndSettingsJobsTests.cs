@@ -7,7 +7,7 @@ using FlyoutPage = Xamarin.Forms.FlyoutPage;
 
 namespace AgeCalculatorPro.Tests
 {
-	// Jobs 2, 3, 4, 13 and 15, played on the device as a person would.
+	// The menu, age, date-to-date, settings and date-mask jobs, played on the device as a person would.
 	public class AgeAndSettingsJobsTests
 	{
 		static FlyoutPage Main => (FlyoutPage)Xamarin.Forms.Application.Current.MainPage;

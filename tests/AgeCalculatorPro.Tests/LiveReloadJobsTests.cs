@@ -29,7 +29,7 @@ namespace AgeCalculatorPro.Tests
 {
 	/// <summary>
 	/// A broker on 127.0.0.1 and live reload switched on once for the process (the test build's app
-	/// has no live-reload metadata); each job starts its own device, whose App the library then
+	/// has no live-reload metadata); each test starts its own device, whose App the library then
 	/// watches. Afterwards the channel is closed and the XAML provider taken away: later device
 	/// tests load their XAML as without live reload, and what the library still sends goes nowhere.
 	/// </summary>
@@ -117,7 +117,7 @@ namespace AgeCalculatorPro.Tests
 		}
 
 		[Fact]
-		public void Job19_AnnouncesItselfLeavesALastWillReconnectsAndTakesNewOptions()
+		public void AnnouncesItselfLeavesALastWillReconnectsAndTakesNewOptions()
 		{
 			var (device, dataDir) = Start();
 			var status = Host + "/status";
@@ -152,7 +152,7 @@ namespace AgeCalculatorPro.Tests
 		}
 
 		[Fact]
-		public void Job20_AnnouncesPagesAndReloadsTheOpenPageAndTheAppResources()
+		public void AnnouncesPagesAndReloadsTheOpenPageAndTheAppResources()
 		{
 			var (device, dataDir) = Start();
 			var original = DynamicResourceProvider.Default.GetResource(AppName, LeapPage);
@@ -200,7 +200,7 @@ namespace AgeCalculatorPro.Tests
 		}
 
 		[Fact]
-		public void Job21_SendsUnobservedTaskExceptionsAndCrashesAndServesTheCommandBus()
+		public void SendsUnobservedTaskExceptionsAndCrashesAndServesTheCommandBus()
 		{
 			var (device, dataDir) = Start();
 			var original = CommandBus.Execute(new GetResource(AppName, LeapPage));
