@@ -183,8 +183,7 @@ namespace AgeCalculatorPro.Views
         {
            VisibleResult(true);
            AgeCalculator ageCalculator = new AgeCalculator();
-           Result result = new Result();
-           result = ageCalculator.CalculateDifference(dateOfBirthEntered, endDate,false);
+           Result result = ageCalculator.CalculateDifference(dateOfBirthEntered, endDate,false);
 
            // The totals come from the raw span between the two instants, not from the
            // year/month/day breakdown.
@@ -233,10 +232,9 @@ namespace AgeCalculatorPro.Views
             LabelUpcomingDay10.Text = (dateOfBirthEntered.AddYears(result.Years + 10)).ToString("dddd");
 
             AgeCalculator nextBirthdayCalculator = new AgeCalculator();
-            Result nextBirthResult = new Result();
             // The countdown runs from the end date to the first upcoming date, so it always
             // matches LabelUpcomingDate1.
-            nextBirthResult = nextBirthdayCalculator.CalculateDifference(endDate, dateOfBirthEntered.AddYears(result.Years + 1), true);
+            Result nextBirthResult = nextBirthdayCalculator.CalculateDifference(endDate, dateOfBirthEntered.AddYears(result.Years + 1), true);
             LabelNextBirthdayMonths.Text = nextBirthResult.Months.ToString("00");
             LabelNextBirthdayDays.Text = nextBirthResult.Days.ToString("00");
             LabelNextBirthdayHours.Text = nextBirthResult.Hours.ToString("00") + ":" + nextBirthResult.Minutes.ToString("00");

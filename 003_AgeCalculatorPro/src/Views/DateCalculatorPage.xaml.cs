@@ -138,11 +138,9 @@ namespace AgeCalculatorPro.Views
         {
             VisibleResult(true);
 
-            AgeCalculator Test = new AgeCalculator();
+            AgeCalculator ageCalculator = new AgeCalculator();
 
-            Result result = new Result();
-
-            result = Test.CalculateDifference(dateOfBirthEntered, endDate, false);
+            Result result = ageCalculator.CalculateDifference(dateOfBirthEntered, endDate, false);
 
             // The totals come from the raw TimeSpan, while the years/months/days breakdown comes
             // from the calculator result.
@@ -242,14 +240,12 @@ namespace AgeCalculatorPro.Views
             {
                 // This gives 12-hour text for the AM/PM format; for example, 14:05 becomes "02:05
                 // PM" and 09:30 becomes "09:30 AM".
-                string timeToParse = hours < 12 ? hours.ToString("00") + ":" + minutes.ToString("00") + " AM" : (hours - 12).ToString("00") + ":" + minutes.ToString("00") + " PM";
-                return timeToParse;
+                return hours < 12 ? hours.ToString("00") + ":" + minutes.ToString("00") + " AM" : (hours - 12).ToString("00") + ":" + minutes.ToString("00") + " PM";
             }
             else
             {
                 // Any other saved time format gets zero-padded 24-hour text, such as "14:05".
-                string timeToParse = hours.ToString("00") + ":" + minutes.ToString("00");
-                return timeToParse;
+                return hours.ToString("00") + ":" + minutes.ToString("00");
             }
         }
 

@@ -89,7 +89,7 @@ namespace AgeCalculatorPro.Views
         /// <param name="e"></param>
         private void ButtonCalculate_Clicked(object sender, EventArgs e)
         {
-            CalculateLeap();
+            CalculateWeekDates();
         }
 
 
@@ -109,7 +109,7 @@ namespace AgeCalculatorPro.Views
         /// <summary>
         /// This method will calculate the start and end dates of the given week
         /// </summary>
-        private void CalculateLeap()
+        private void CalculateWeekDates()
         {
             try
             {
@@ -161,9 +161,9 @@ namespace AgeCalculatorPro.Views
                 // Week 1 is the week that contains January 1, and each later week is seven days
                 // further on. Week 0 gives -7 days, so it lands in the last week of the previous
                 // year.
-                var daySterWeek = (askedWeek - 1) * 7;
+                var daysToWeek = (askedWeek - 1) * 7;
 
-                var firstDateByWeek = firstDayOfYear.AddDays(daySterWeek);
+                var firstDateByWeek = firstDayOfYear.AddDays(daysToWeek);
 
                 var startDayOfWeekDay = firstDateByWeek.DayOfWeek;
 

@@ -119,7 +119,7 @@ namespace AgeCalculatorPro.Views
 
         private void ButtonCalculate_Clicked(object sender, EventArgs e)
         {
-            CalculateLeap();
+            CalculateDaysCountdown();
         }
 
         private void ButtonClear_Clicked(object sender, EventArgs e)
@@ -136,7 +136,7 @@ namespace AgeCalculatorPro.Views
             Clear(false);
         }
 
-        private void CalculateLeap()
+        private void CalculateDaysCountdown()
         {
             // Any parse failure, including empty text or text not matching constDateFormat
             // exactly, lands in the catch and shows an alert. The result section then stays hidden

@@ -32,8 +32,8 @@ namespace AgeCalculatorPro.Views
 
             // The label lives in the menu page's XAML, so it is looked up by name; a rename there
             // makes this cast null and the next line throws.
-            Label _TodaysDateLabel = (Master as MenuPage).FindByName("TodaysDateLabel") as Label;
-            _TodaysDateLabel.Text = DateTime.Now.ToString("dddd, dd MMMM yyyy");
+            Label todaysDateLabel = Master.FindByName("TodaysDateLabel") as Label;
+            todaysDateLabel.Text = DateTime.Now.ToString("dddd, dd MMMM yyyy");
 
             // Registers the start page that the XAML placed in Detail, so choosing the age
             // calculator again reuses it instead of building a duplicate.

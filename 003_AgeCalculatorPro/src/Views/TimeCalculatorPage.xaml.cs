@@ -83,7 +83,7 @@ namespace AgeCalculatorPro.Views
             }
             catch (Exception)
             {
-                var message = $" - Time should be in correct format.";
+                var message = " - Time should be in correct format.";
                 DisplayAlert("Invalid Input", message, "OK");
                 VisibleResult(false);
             }

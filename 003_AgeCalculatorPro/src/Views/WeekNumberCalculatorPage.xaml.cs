@@ -135,7 +135,7 @@ namespace AgeCalculatorPro.Views
 
         private void EntryDate_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Clear(false); ;
+            Clear(false);
         }
 
         private void CalculateWeekNumber()
@@ -145,20 +145,18 @@ namespace AgeCalculatorPro.Views
                 Clear(false);
 
                 string strDate = EntryDate.Text;
-                
-                string mask = constDateFormat;
                 // ParseExact uses the invariant culture with the stored format, so the typed text
                 // must match that pattern character for character; an empty or null text or an
                 // empty format throws and lands in the catch below.
-                DateTime dateValue = DateTime.ParseExact(strDate, mask, CultureInfo.InvariantCulture);
+                DateTime dateValue = DateTime.ParseExact(strDate, constDateFormat, CultureInfo.InvariantCulture);
 
-                DateTimeFormatInfo DFor = DateTimeFormatInfo.CurrentInfo;
-                Calendar cal = DFor.Calendar;
+                DateTimeFormatInfo formatInfo = DateTimeFormatInfo.CurrentInfo;
+                Calendar cal = formatInfo.Calendar;
                 // Week rule, first day of week and calendar come from the current culture, so the
                 // same date can give different week numbers on different devices. The calendar
                 // name is the type name after the last dot, e.g.
                 // "System.Globalization.GregorianCalendar" becomes "GregorianCalendar".
-                LabelResult1.Text = strDate + ": Week " + cal.GetWeekOfYear(dateValue, DFor.CalendarWeekRule, DFor.FirstDayOfWeek) + " (" + cal.ToString().Substring(cal.ToString().LastIndexOf(".") + 1) + ")";
+                LabelResult1.Text = strDate + ": Week " + cal.GetWeekOfYear(dateValue, formatInfo.CalendarWeekRule, formatInfo.FirstDayOfWeek) + " (" + cal.ToString().Substring(cal.ToString().LastIndexOf(".") + 1) + ")";
 
                 // Results are shown only after a successful parse; every input change hides them
                 // again.

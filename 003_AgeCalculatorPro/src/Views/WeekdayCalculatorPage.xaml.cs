@@ -140,7 +140,7 @@ namespace AgeCalculatorPro.Views
 
         private void ButtonCalculate_Clicked(object sender, EventArgs e)
         {
-            CalculateLeap();
+            CalculateWeekday();
         }
 
         private void ButtonClear_Clicked(object sender, EventArgs e)
@@ -162,18 +162,17 @@ namespace AgeCalculatorPro.Views
         /// Parses with the same format used for the mask and picker output, invariant culture, so
         /// "MM/dd" and "dd/MM" input are read as the user set them.
         /// </summary>
-        private void CalculateLeap()
+        private void CalculateWeekday()
         {
             try
             {
                 // Hides old results first so a failed parse never leaves stale output shown.
                 Clear(false);
                 string strDate = EntryDate.Text;
-                string checkFormat = constDateFormat;
-                DateTime dt = DateTime.ParseExact(strDate, checkFormat, CultureInfo.InvariantCulture);
+                DateTime dt = DateTime.ParseExact(strDate, constDateFormat, CultureInfo.InvariantCulture);
 
                 LabelResult1.Text = dt.Date.ToString("MMMM dd yyyy") + " is a " + dt.Date.ToString("dddd");
-                LabelResult2.Text = $"It is day number " + dt.Date.DayOfYear + " of the year";
+                LabelResult2.Text = "It is day number " + dt.Date.DayOfYear + " of the year";
 
                 Clear(true);
             }
