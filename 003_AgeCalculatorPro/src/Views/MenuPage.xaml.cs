@@ -1,4 +1,5 @@
 using System;
+using AgeCalculatorPro.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -27,7 +28,7 @@ namespace AgeCalculatorPro.Views
                 Button button = (Button)sender;
 
                 // Any unmatched text keeps 0, so an unknown button opens the Age calculator.
-                int id = 0; // Default to the Age calculator
+                int id = (int)MenuItemType.AgeCalculator; // Default to the Age calculator
 
                 // Routing keys on the button's visible text, upper-cased, so a case is only hit if
                 // it equals the XAML Text in capitals; renaming or translating a button without
@@ -35,46 +36,46 @@ namespace AgeCalculatorPro.Views
                 switch (button.Text.ToUpper())
                 {
                     case "AGE CALCULATOR":
-                        id = 0;
+                        id = (int)MenuItemType.AgeCalculator;
                         break;
                     case "DATE TO DATE CALCULATOR":
-                        id = 1;
+                        id = (int)MenuItemType.DateCalculator;
                         break;
                     case "ADD/SUBTRACT FROM A DATE":
-                        id = 2;
+                        id = (int)MenuItemType.AddSubtractDateCalculator;
                         break;
                     case "WORKING DAYS CALCULATOR":
-                        id = 3;
+                        id = (int)MenuItemType.WorkingDaysCalculator;
                         break;
                     case "WEEKDAY CALCULATOR":
-                        id = 4;
+                        id = (int)MenuItemType.WeekdayCalculator;
                         break;
                     case "DAYS COUNTDOWN":
-                        id = 5;
+                        id = (int)MenuItemType.DaysCountdown;
                         break;
                     case "LEAP YEAR CALCULATOR":
-                        id = 6;
+                        id = (int)MenuItemType.LeapYearCalculator;
                         break;
                     case "TIME CALCULATOR":
-                        id = 7;
+                        id = (int)MenuItemType.TimeCalculator;
                         break;
                     case "WEEK NUMBER":
-                        id = 8;
+                        id = (int)MenuItemType.WeekNumberCalculator;
                         break;
                     case "CONTROL SETTINGS":
-                        id = 9;
+                        id = (int)MenuItemType.Settings;
                         break;
                     case "RATE THIS APP":
-                        id = 10;
+                        id = (int)MenuItemType.RateThis;
                         break;
                     case "SHARE TO OTHERS":
-                        id = 11;
+                        id = (int)MenuItemType.ShareThis;
                         break;
                     case "SEND FEEDBACK":
-                        id = 12;
+                        id = (int)MenuItemType.Feedback;
                         break;
                     case "DATES BY WEEK NUMBER":
-                        id = 13;
+                        id = (int)MenuItemType.DatesByWeekNumber;
                         break;
                     default:
                         break;
