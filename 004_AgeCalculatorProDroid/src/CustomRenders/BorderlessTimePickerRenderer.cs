@@ -23,14 +23,14 @@ namespace AgeCalculatorPro.Droid.CustomRenders
                 Control.Gravity = GravityFlags.Center;
                 // This drawable is never assigned to the control, so the corner radius has no
                 // visible effect.
-                GradientDrawable gX = new GradientDrawable();
-                gX.SetCornerRadius(5);
+                GradientDrawable drawable = new GradientDrawable();
+                drawable.SetCornerRadius(5);
                 // Margins are cleared on both renderer and control, copying the control's current
                 // layout parameters first so its width and height are kept.
-                ViewGroup.MarginLayoutParams marginX = new ViewGroup.MarginLayoutParams(Control.LayoutParameters);
-                marginX.SetMargins(0, 0, 0, 0);
-                LayoutParameters = marginX;
-                Control.LayoutParameters = marginX;
+                ViewGroup.MarginLayoutParams layoutParams = new ViewGroup.MarginLayoutParams(Control.LayoutParameters);
+                layoutParams.SetMargins(0, 0, 0, 0);
+                LayoutParameters = layoutParams;
+                Control.LayoutParameters = layoutParams;
                 // Padding is removed on the inner control and on the renderer view, since either
                 // would leave a gap.
                 Control.SetPadding(0, 0, 0, 0);

@@ -17,14 +17,14 @@ namespace AgeCalculatorPro.Droid.CustomRenders
             if (e.OldElement == null)
             {
                 Control.Background = null;             
-                GradientDrawable gX = new GradientDrawable();
-                gX.SetCornerRadius(5);
+                GradientDrawable drawable = new GradientDrawable();
+                drawable.SetCornerRadius(5);
                 // Copies the control's layout parameters, keeping its size while zeroing the
                 // margins, then applies them to both views.
-                ViewGroup.MarginLayoutParams marginX = new ViewGroup.MarginLayoutParams(Control.LayoutParameters);
-                marginX.SetMargins(0, 0, 0, 0);
-                LayoutParameters = marginX;
-                Control.LayoutParameters = marginX;
+                ViewGroup.MarginLayoutParams layoutParams = new ViewGroup.MarginLayoutParams(Control.LayoutParameters);
+                layoutParams.SetMargins(0, 0, 0, 0);
+                LayoutParameters = layoutParams;
+                Control.LayoutParameters = layoutParams;
                 // Padding is cleared at both levels so the date text sits flush.
                 Control.SetPadding(0, 0, 0, 0);
                 SetPadding(0, 0, 0, 0);
