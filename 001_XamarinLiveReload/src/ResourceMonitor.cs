@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Live.Reload.Messages;
 using Path = System.IO.Path;
-using pcl = System.Reflection.Assembly;
 
 namespace Xamarin.Live.Reload
 {
@@ -224,7 +223,7 @@ namespace Xamarin.Live.Reload
 			await ReloadPagesAsync (pages);
 		}
 
-		async Task UpdateResourceAsync (pcl assembly, string path, string content)
+		async Task UpdateResourceAsync (Assembly assembly, string path, string content)
 		{
 			if (Path.GetExtension (path) == ".xaml") {
 				try {

@@ -7,7 +7,7 @@ namespace Xamarin.Live.Reload.Messages
 	/// under this name.
 	/// </summary>
 	[Message (MessageKind.DeviceConnected)]
-	[ProvideTelemetryAttribute ("vs/xamarin/live-reload/device/connected")]
+	[ProvideTelemetry ("vs/xamarin/live-reload/device/connected")]
 	public class DeviceConnected : DeviceMessage, ITelemetryEvent
 	{
 	}

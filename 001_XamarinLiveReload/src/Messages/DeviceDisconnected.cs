@@ -8,7 +8,7 @@ namespace Xamarin.Live.Reload.Messages
 	/// disconnecting; also reported as telemetry.
 	/// </summary>
 	[Message (MessageKind.DeviceDisconnected)]
-	[ProvideTelemetryAttribute ("vs/xamarin/live-reload/device/disconnected")]
+	[ProvideTelemetry ("vs/xamarin/live-reload/device/disconnected")]
 	public class DeviceDisconnected : DeviceMessage, ITelemetryEvent
 	{
 		DateTimeOffset connectedTime;

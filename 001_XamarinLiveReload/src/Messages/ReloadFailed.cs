@@ -7,7 +7,7 @@ namespace Xamarin.Live.Reload.Messages
 	/// failed.
 	/// </summary>
 	[Message (MessageKind.Error)]
-	[ProvideTelemetryAttribute ("vs/xamarin/live-reload/reload/failed")]
+	[ProvideTelemetry ("vs/xamarin/live-reload/reload/failed")]
 	public class ReloadFailed : DeviceMessage, ITelemetryEvent
 	{
 		string error;
