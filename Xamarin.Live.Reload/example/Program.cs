@@ -1,7 +1,7 @@
 // The example that plays the desktop side of live reload: an MQTT broker on 127.0.0.1 that prints
 // each message the app sends and, on a typed `reload PATH FILE`, sends that file's content as a
 // ReloadResource for PATH to the app that announced itself on its status topic.
-// Usage: dotnet run --project 001_XamarinLiveReload/example -- PORT
+// Usage: dotnet run --project Xamarin.Live.Reload/example -- PORT
 using System;
 using System.Buffers;
 using System.IO;
