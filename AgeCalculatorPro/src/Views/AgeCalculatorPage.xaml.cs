@@ -231,10 +231,9 @@ namespace AgeCalculatorPro.Views
             LabelUpcomingDay9.Text = (dateOfBirthEntered.AddYears(result.Years + 9)).ToString("dddd");
             LabelUpcomingDay10.Text = (dateOfBirthEntered.AddYears(result.Years + 10)).ToString("dddd");
 
-            AgeCalculator nextBirthdayCalculator = new AgeCalculator();
             // The countdown runs from the end date to the first upcoming date, so it always
             // matches LabelUpcomingDate1.
-            Result nextBirthResult = nextBirthdayCalculator.CalculateDifference(endDate, dateOfBirthEntered.AddYears(result.Years + 1), true);
+            Result nextBirthResult = ageCalculator.CalculateDifference(endDate, dateOfBirthEntered.AddYears(result.Years + 1), true);
             LabelNextBirthdayMonths.Text = nextBirthResult.Months.ToString("00");
             LabelNextBirthdayDays.Text = nextBirthResult.Days.ToString("00");
             LabelNextBirthdayHours.Text = nextBirthResult.Hours.ToString("00") + ":" + nextBirthResult.Minutes.ToString("00");
