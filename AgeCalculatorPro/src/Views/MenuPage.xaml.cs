@@ -27,7 +27,7 @@ namespace AgeCalculatorPro.Views
             {
                 Button button = (Button)sender;
 
-                // Any unmatched text keeps 0, so an unknown button opens the Age calculator.
+                // Any unmatched text keeps this id, so an unknown button opens the Age calculator.
                 int id = (int)MenuItemType.AgeCalculator; // Default to the Age calculator
 
                 // Routing keys on the button's visible text, upper-cased, so a case is only hit if
